@@ -1,0 +1,68 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml;
+
+namespace XapDeploymentTool.Marketplace.Zune
+{
+    public class XmlNodeSupportedLanguage
+    {
+        public string SupportedLanguage { get; set; }
+        internal static XmlNodeSupportedLanguage GetSupportedLanguage(XmlReader xmlReader)
+        {
+            // Matches names and namespace case-insensitively, and acts only when the reader sits
+            // on a start element; any other position returns null and the reader does not move.
+            if ((string.Compare(xmlReader.LocalName, "supportedLanguage", true) == 0) &&
+                (string.Compare(xmlReader.NamespaceURI, "http://schemas.zune.net/catalog/apps/2008/02", true) == 0) &&
+                (xmlReader.NodeType == XmlNodeType.Element))
+            {
+                XmlNodeSupportedLanguage supportedLanguage = new XmlNodeSupportedLanguage();
+
+                // Reading the content moves the reader past the end tag, so the caller must not
+                // call Read again.
+                supportedLanguage.SupportedLanguage = xmlReader.ReadElementContentAsString();
+
+                return supportedLanguage;
+            }
+            return null;
+        }
+
+        internal static XmlNodeSupportedLanguage[] GetSupportedLanguages(XmlReader xmlReader)
+        {
+            if ((string.Compare(xmlReader.LocalName, "supportedLanguages", true) == 0) &&
+                (string.Compare(xmlReader.NamespaceURI, "http://schemas.zune.net/catalog/apps/2008/02", true) == 0) &&
+                (xmlReader.NodeType == XmlNodeType.Element))
+            {
+                List<XmlNodeSupportedLanguage> supportedLanguages = new List<XmlNodeSupportedLanguage>();
+
+
+                //Moving to next node
+                xmlReader.Read();
+
+                // Stops only at the matching end tag. If the input ends early, Read keeps
+                // returning false and this loop never exits.
+                while (true)
+                {
+                    if (string.Compare(xmlReader.NamespaceURI, "http://schemas.zune.net/catalog/apps/2008/02", true) == 0)
+                    {
+                        if ((string.Compare(xmlReader.LocalName, "supportedLanguage", true) == 0) && (xmlReader.NodeType == XmlNodeType.Element))
+                        { 
+                            // No Read is needed here, because reading the child's content has
+                            // already moved the reader forward.
+                            supportedLanguages.Add(XmlNodeSupportedLanguage.GetSupportedLanguage(xmlReader));
+                            continue;
+                        }
+                        else if ((string.Compare(xmlReader.LocalName, "supportedLanguages", true) == 0) && (xmlReader.NodeType == XmlNodeType.EndElement))
+                        { 
+                            break; 
+                        }
+                    }
+
+                    xmlReader.Read();
+                }
+                // An empty list element produces an empty array, not null.
+                return supportedLanguages.ToArray();
+            }
+            return null;
+        }
+    }
+}
