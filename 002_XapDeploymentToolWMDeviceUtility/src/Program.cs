@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Microsoft.WindowsMobile.DeviceUpdate;
-using Zallano.Foundations.Extentions;
 using XapDeploymentTool.BackgroundTasks;
 using XapDeploymentTool.Utilities;
 using XapDeploymentTool.WindowsPhoneUtilities;

@@ -38,6 +38,16 @@ namespace XapDeploymentTool.WMDeviceUtility {
 
     public class ProgressDialogBlockingTask : WinFormBackgroundTask<ProgressDialogBlockingTaskEventArgs> {
         /// <summary>
+        /// The form shows the task's progress and is closed when the task completes.
+        /// </summary>
+        public ProgressDialogBlockingTask(ProgressForm form)
+            : base(form) {
+            GenericStartExecuting += ProgressDialogBlockingTask_StartExecuting;
+            GenericExecuting += ProgressDialogBlockingTask_Executing;
+            GenericCompleted += ProgressDialogBlockingTask_Completed;
+        }
+
+        /// <summary>
         /// Closing the dialog requires AllowClose first, because the FormClosing handler would
         /// otherwise cancel the DialogResult close.
         /// </summary>

@@ -116,7 +116,7 @@ namespace XapDeploymentTool.WMDeviceUtility
             deviceInfoDetails.Model = deviceInfo.Model;
             deviceInfoDetails.ModelId = deviceInfo.ModelId;
             deviceInfoDetails.Name = deviceInfo.Name;
-            deviceInfoDetails.OS = deviceInfo.OS;
+            deviceInfoDetails.OS = (WindowsPhoneUtilities.OSType)deviceInfo.OS;
             deviceInfoDetails.OSVersion = deviceInfo.OSVersion;
             deviceInfoDetails.PnPPath = deviceInfo.PnPPath;
             deviceInfoDetails.UniqueIdentifier = deviceInfo.UniqueIdentifier;

@@ -9,7 +9,6 @@ namespace XapDeploymentTool.Utilities
     using System.Reflection;
 
     using Zallano.Foundations.Common.Objects;
-    using Zallano.Foundations.Common.Exceptions;
 
     #endregion // Using Directives.
 
