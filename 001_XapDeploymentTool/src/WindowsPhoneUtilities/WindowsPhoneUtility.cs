@@ -413,9 +413,9 @@ namespace XapDeploymentTool.WindowsPhoneUtilities
                                 string innerXapFile = null;
                                 foreach (var p in XapFileInfoUtility.XapFilePaths)
                                 {
-                                    if (!string.IsNullOrWhiteSpace(innerXapFile) && File.Exists(Path.Combine(innerXapFile, (record.ProductID + ".xap"))))
+                                    if (!string.IsNullOrWhiteSpace(p) && File.Exists(Path.Combine(p, (record.ProductID + ".xap"))))
                                     {
-                                        innerXapFile = Path.Combine(innerXapFile, (record.ProductID + ".xap"));
+                                        innerXapFile = Path.Combine(p, (record.ProductID + ".xap"));
                                         break;
                                     }
                                 }
@@ -589,13 +589,13 @@ namespace XapDeploymentTool.WindowsPhoneUtilities
             sysInfoDetails.BatteryLifePercent = sysInfo.BatteryLifePercent;
             sysInfoDetails.BatteryLifetime = sysInfo.BatteryLifetime;
             sysInfoDetails.CurrentTime = sysInfo.CurrentTime;
-            sysInfoDetails.InstructionSet = sysInfo.InstructionSet;
+            sysInfoDetails.InstructionSet = (InstructionSetType)sysInfo.InstructionSet;
             sysInfoDetails.NumberOfProcessors = sysInfo.NumberOfProcessors;
             sysInfoDetails.OSBuildNo = sysInfo.OSBuildNo;
             sysInfoDetails.OSMajor = sysInfo.OSMajor;
             sysInfoDetails.OSMinor = sysInfo.OSMinor;
             sysInfoDetails.PageSize = sysInfo.PageSize;
-            sysInfoDetails.ProcessorArchitecture = sysInfo.ProcessorArchitecture;
+            sysInfoDetails.ProcessorArchitecture = (ProcessorArchitectureType)sysInfo.ProcessorArchitecture;
             sysInfoDetails.SystemDefaultLocaleId = sysInfo.SystemDefaultLocaleId;
             sysInfoDetails.TotalPageFile = sysInfo.TotalPageFile;
             sysInfoDetails.TotalPhys = sysInfo.TotalPhys;
@@ -1537,15 +1537,15 @@ namespace XapDeploymentTool.WindowsPhoneUtilities
                 QuerySmartDeviceConnectivityDeviceInfo(device, pd, appConfig);
             }
             // The detailed query runs for physical devices, or when no device is given. It is on
-            // by default without a configuration. It always passes a null ID, so the helper picks
-            // the device, and its failures are swallowed.
+            // by default without a configuration. It passes the given ID, so with none the helper
+            // picks the device, and its failures are swallowed.
             if (device == null || !device.IsEmulator())
             {
                 if (appConfig==null || appConfig.ObtainAppConfigurationItemAsBool("QueryDetailedDeviceInfo", false))
                 {
                     try
                     {
-                        QueryDetailedDeviceInfo(null, pd);
+                        QueryDetailedDeviceInfo(deviceID, pd);
                     }
                     catch
                     {

@@ -3,8 +3,8 @@ using System.Windows;
 using System.Windows.Media.Imaging;
 
 using Zallano.Foundations.Common.Objects;
-using Zallano.Foundations.Common.Utilities;
 using XapDeploymentTool.Globalization;
+using Localization = XapDeploymentTool.Globalization.Localization;
 
 namespace XapDeploymentTool.XapUtilities
 {

@@ -144,34 +144,6 @@ namespace XapDeploymentTool.Utilities.UpgradeService {
     
     /// <remarks/>
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
-    [System.ServiceModel.ServiceContractAttribute(Namespace="http://tempuri.org/", ConfigurationName="Utilities.UpgradeService.UpgradeServiceSoap")]
-    public interface UpgradeServiceSoap {
-        
-        /// <remarks/>
-        [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/GetCurrentVersion", ReplyAction="*")]
-        XapDeploymentTool.Utilities.UpgradeService.GetCurrentVersionResponse GetCurrentVersion(XapDeploymentTool.Utilities.UpgradeService.GetCurrentVersionRequest request);
-        
-        /// <remarks/>
-        [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/GetCurrentVersion", ReplyAction="*")]
-        System.IAsyncResult BeginGetCurrentVersion(XapDeploymentTool.Utilities.UpgradeService.GetCurrentVersionRequest request, System.AsyncCallback callback, object asyncState);
-        
-        /// <remarks/>
-        XapDeploymentTool.Utilities.UpgradeService.GetCurrentVersionResponse EndGetCurrentVersion(System.IAsyncResult result);
-        
-        /// <remarks/>
-        [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/GetUpgradeWebPageURL", ReplyAction="*")]
-        XapDeploymentTool.Utilities.UpgradeService.GetUpgradeWebPageURLResponse GetUpgradeWebPageURL(XapDeploymentTool.Utilities.UpgradeService.GetUpgradeWebPageURLRequest request);
-        
-        /// <remarks/>
-        [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/GetUpgradeWebPageURL", ReplyAction="*")]
-        System.IAsyncResult BeginGetUpgradeWebPageURL(XapDeploymentTool.Utilities.UpgradeService.GetUpgradeWebPageURLRequest request, System.AsyncCallback callback, object asyncState);
-        
-        /// <remarks/>
-        XapDeploymentTool.Utilities.UpgradeService.GetUpgradeWebPageURLResponse EndGetUpgradeWebPageURL(System.IAsyncResult result);
-    }
-    
-    /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
     public partial class GetCurrentVersionCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
