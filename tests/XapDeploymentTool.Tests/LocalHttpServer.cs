@@ -14,13 +14,19 @@ namespace XapDeploymentTool.Tests
         private readonly HttpListener _listener = new HttpListener();
         private readonly Action<HttpListenerContext> _respond;
 
-        public LocalHttpServer(Action<HttpListenerContext> respond)
+        /// <summary>
+        /// Listens on the address, or on a free port of 127.0.0.1 when none is given.
+        /// </summary>
+        public LocalHttpServer(Action<HttpListenerContext> respond, string address = null)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            Address = "http://127.0.0.1:" + port + "/";
+            if (address == null)
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+                probe.Stop();
+            }
+            Address = address;
             _respond = respond;
             _listener.Prefixes.Add(Address);
             _listener.Start();
