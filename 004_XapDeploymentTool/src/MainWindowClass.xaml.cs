@@ -88,6 +88,7 @@ namespace XapDeploymentTool
                 this, WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, titleName, titleFallback), null, allowCancel);
             task.GenericCompleted += (sender, e) =>
             {
+                this.IsEnabled = true;
                 if (task.CapturedException != null)
                 {
                     ExceptionProcessing.WPF_ShowExceptionMsgBox(task.CapturedException);
@@ -96,7 +97,6 @@ namespace XapDeploymentTool
                 {
                     completed(task);
                 }
-                this.IsEnabled = true;
             };
             task.TaskHandler = job;
             this.IsEnabled = false;
