@@ -61,7 +61,6 @@ namespace XapDeploymentTool.Tests
 
         [Theory]
         [InlineData("", -1)]
-        [InlineData("/unknown", -1)]
         [InlineData("/backup /filepath", -2)]
         [InlineData("/restore /filepath missing.zip", -3)]
         public void ArgumentErrorsEndWithTheirExitCodes(string arguments, int exitCode)

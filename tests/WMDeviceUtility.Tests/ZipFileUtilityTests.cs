@@ -53,7 +53,7 @@ namespace XapDeploymentTool.Tests
             {
                 ZipFileUtility.ExtractFile(zip, dir, @"x\wanted.xml");
             }
-            Assert.True(File.Exists(Path.Combine(dir, "x", "WANTED.xml")) || File.Exists(Path.Combine(dir, @"x\WANTED.xml")));
+            Assert.True(File.Exists(Path.Combine(dir, "x", "WANTED.xml")));
             Assert.False(File.Exists(Path.Combine(dir, "x", "other.xml")));
             Directory.Delete(dir, true);
         }
