@@ -67,9 +67,8 @@ namespace Zallano.Foundations.Common.Objects
         {
             var serializer = new XmlSerializer(objType);
 
-            // Opens with default access, which asks for read and write and so fails on read-only
-            // files.
-            using (Stream stream = new FileStream(fileName, FileMode.Open))
+            // Opened for reading only, so read-only files load too.
+            using (Stream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                 return serializer.Deserialize(stream);
         }
 

@@ -35,7 +35,7 @@ namespace Zallano.Foundations.Common.Objects
 
         /// <summary>
         /// Clears subscriber lists so that disposed objects stop holding handlers and raise nothing
-        /// further. PropertyChangingWithValue is not cleared here.
+        /// further.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
@@ -43,6 +43,7 @@ namespace Zallano.Foundations.Common.Objects
             {
                 PropertyChanged = null;
                 PropertyChanging = null;
+                PropertyChangingWithValue = null;
             }
 
             base.Dispose(disposing);

@@ -145,8 +145,8 @@ namespace Zallano.Foundations.Common.Objects
         {
             var serializer = new XmlSerializer(objType);
 
-            // Opened without an explicit read-only mode, unlike the load in XmlSerializableObject.
-            using (Stream stream = new FileStream(fileName, FileMode.Open))
+            // Opened for reading only, like the load in XmlSerializableObject.
+            using (Stream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                 return serializer.Deserialize(stream);
         }
 

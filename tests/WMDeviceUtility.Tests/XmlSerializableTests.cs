@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using XapDeploymentTool.Globalization;
+using XapDeploymentTool.Utilities;
 using Zallano.Foundations.Common;
 using Zallano.Foundations.Common.Objects;
 using Xunit;
@@ -34,6 +35,23 @@ namespace XapDeploymentTool.Tests
             Assert.Throws<DirectoryNotFoundException>(() => localization.SaveToFile(Path.Combine(file, "no", "such.xml")));
             Assert.Equal(4, events.Count);
             File.Delete(file);
+        }
+
+        [Fact]
+        public void FilesOpenForReadingElsewhereStillLoad()
+        {
+            string itemFile = Path.GetTempFileName();
+            string holderFile = Path.GetTempFileName();
+            new AppConfigurationItem { Name = "Language", Value = "fr-FR" }.SaveToFile(itemFile);
+            new Holder { After = "kept" }.SaveToFile(holderFile);
+            using (new FileStream(itemFile, FileMode.Open, FileAccess.Read, FileShare.Read))
+            using (new FileStream(holderFile, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                Assert.Equal("fr-FR", XmlSerializableObservableObject.LoadFromFile<AppConfigurationItem>(itemFile).Value);
+                Assert.Equal("kept", IXmlSerializableAutoHelper.LoadFromFile<Holder>(holderFile).After);
+            }
+            File.Delete(itemFile);
+            File.Delete(holderFile);
         }
 
         [Fact]
