@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using XapDeploymentTool.Utilities;
 using Xunit;
 
@@ -20,6 +22,23 @@ namespace XapDeploymentTool.Tests
             Assert.Equal(7, config.ObtainAppConfigurationItemAsInt32("Missing", 7));
             Assert.True(config.Contains("Missing"));
             Assert.Throws<FormatException>(() => config.ObtainAppConfigurationItemAsBool("Count"));
+        }
+
+        [Fact]
+        public void ConversionsFollowTheGivenCulture()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var item = new AppConfigurationItem { Name = "Ratio", Value = "1.5" };
+                Assert.Equal(1.5, Convert.ToDouble(item, CultureInfo.InvariantCulture));
+                Assert.Equal(15, Convert.ToDouble(item));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using XapDeploymentTool.Globalization;
 using XapDeploymentTool.Utilities;
+using XapDeploymentTool.WindowsPhoneUtilities;
 using Zallano.Foundations.Common;
 using Zallano.Foundations.Common.Objects;
 using Xunit;
@@ -35,6 +36,14 @@ namespace XapDeploymentTool.Tests
             Assert.Throws<DirectoryNotFoundException>(() => localization.SaveToFile(Path.Combine(file, "no", "such.xml")));
             Assert.Equal(4, events.Count);
             File.Delete(file);
+        }
+
+        [Fact]
+        public void DeviceDetailsWithoutAnOSSaveAndLoad()
+        {
+            var loaded = XmlSerializableObject.LoadFromXmlText<DeviceInfoDetails>(new DeviceInfoDetails { Name = "Phone" }.GenerateXmlText());
+            Assert.Equal("Phone", loaded.Name);
+            Assert.Equal(default(OSType), loaded.OS);
         }
 
         [Fact]

@@ -114,8 +114,7 @@ namespace XapDeploymentTool.Utilities
 		/// <returns>An instance of <see cref="Byte"/></returns>
 		public byte ToByte(IFormatProvider provider)
 		{
-			// The provider is ignored, so parsing follows the current culture.
-			return Convert.ToByte(this.Value);
+			return Convert.ToByte(this.Value, provider);
 		}
 
 		/// <summary>
@@ -126,7 +125,7 @@ namespace XapDeploymentTool.Utilities
 		public char ToChar(IFormatProvider provider)
 		{
 			// A null Value makes this throw.
-			return Convert.ToChar(Value);
+			return Convert.ToChar(Value, provider);
 		}
 		/// <summary>
 		/// Converts the current value to an instance of <see cref="DateTime"/>
@@ -135,8 +134,7 @@ namespace XapDeploymentTool.Utilities
 		/// <returns>An instance of <see cref="DateTime"/></returns>
 		public DateTime ToDateTime(IFormatProvider provider)
 		{
-			// Uses the current culture, not the provider passed in.
-			return Convert.ToDateTime(this.Value);
+			return Convert.ToDateTime(this.Value, provider);
 		}
 		/// <summary>
 		/// Converts the current value to an instance of <see cref="Decimal"/>
@@ -145,7 +143,7 @@ namespace XapDeploymentTool.Utilities
 		/// <returns>An instance of <see cref="Decimal"/></returns>
 		public decimal ToDecimal(IFormatProvider provider)
 		{
-			return Convert.ToDecimal(this.Value);
+			return Convert.ToDecimal(this.Value, provider);
 		}
 		/// <summary>
 		/// Converts the current value to an instance of <see cref="Double"/>
@@ -154,7 +152,7 @@ namespace XapDeploymentTool.Utilities
 		/// <returns>An instance of <see cref="Double"/></returns>
 		public double ToDouble(IFormatProvider provider)
 		{
-			return Convert.ToDouble(this.Value);
+			return Convert.ToDouble(this.Value, provider);
 		}
 		/// <summary>
 		/// Converts the current value to an instance of <see cref="Int16"/>
@@ -163,7 +161,7 @@ namespace XapDeploymentTool.Utilities
 		/// <returns>An instance of <see cref="Int16"/></returns>
 		public short ToInt16(IFormatProvider provider)
 		{
-			return Convert.ToInt16(this.Value);
+			return Convert.ToInt16(this.Value, provider);
 		}
 		/// <summary>
 		/// Converts the current value to an instance of <see cref="Int32"/>
@@ -172,7 +170,7 @@ namespace XapDeploymentTool.Utilities
 		/// <returns>An instance of <see cref="Int32"/></returns>
 		public int ToInt32(IFormatProvider provider)
 		{
-			return Convert.ToInt32(this.Value);
+			return Convert.ToInt32(this.Value, provider);
 		}
 		/// <summary>
 		/// Converts the current value to an instance of <see cref="Int64"/>
@@ -181,7 +179,7 @@ namespace XapDeploymentTool.Utilities
 		/// <returns>An instance of <see cref="Int64"/></returns>
 		public long ToInt64(IFormatProvider provider)
 		{
-			return Convert.ToInt64(this.Value);
+			return Convert.ToInt64(this.Value, provider);
 		}
 
 		/// <summary>
@@ -191,7 +189,7 @@ namespace XapDeploymentTool.Utilities
 		/// <returns>An instance of <see cref="SByte"/></returns>
 		public sbyte ToSByte(IFormatProvider provider)
 		{
-			return Convert.ToSByte(this.Value);
+			return Convert.ToSByte(this.Value, provider);
 		}
 
 		/// <summary>
@@ -201,7 +199,7 @@ namespace XapDeploymentTool.Utilities
 		/// <returns>An instance of <see cref="Single"/></returns>
 		public float ToSingle(IFormatProvider provider)
 		{
-			return Convert.ToSingle(this.Value);
+			return Convert.ToSingle(this.Value, provider);
 		}
 
 		/// <summary>
@@ -222,7 +220,6 @@ namespace XapDeploymentTool.Utilities
 		/// <returns>An instance of the specified <see cref="Type"/></returns>
 		public object ToType(Type conversionType, IFormatProvider provider)
 		{
-			// The only conversion that passes the provider on.
 			return Convert.ChangeType(this.Value, conversionType, provider);
 		}
 		/// <summary>
@@ -232,7 +229,7 @@ namespace XapDeploymentTool.Utilities
 		/// <returns>An instance of <see cref="UInt16"/></returns>
 		public ushort ToUInt16(IFormatProvider provider)
 		{
-			return Convert.ToUInt16(this.Value);
+			return Convert.ToUInt16(this.Value, provider);
 		}
 		/// <summary>
 		/// Converts the current value to an instance of <see cref="UInt32"/>
@@ -241,7 +238,7 @@ namespace XapDeploymentTool.Utilities
 		/// <returns>An instance of <see cref="UInt32"/></returns>
 		public uint ToUInt32(IFormatProvider provider)
 		{
-			return Convert.ToUInt32(this.Value);
+			return Convert.ToUInt32(this.Value, provider);
 		}
 		/// <summary>
 		/// Converts the current value to an instance of <see cref="UInt64"/>
@@ -250,7 +247,7 @@ namespace XapDeploymentTool.Utilities
 		/// <returns>An instance of <see cref="UInt64"/></returns>
 		public ulong ToUInt64(IFormatProvider provider)
 		{
-			return Convert.ToUInt64(this.Value);
+			return Convert.ToUInt64(this.Value, provider);
 		}
 		#endregion
 	}

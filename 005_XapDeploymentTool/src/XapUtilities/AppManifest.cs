@@ -78,9 +78,8 @@ namespace XapDeploymentTool.XapUtilities
 		[XmlAttribute(AttributeName = "RuntimeVersion")]
 		public string RuntimeVersionString
 		{
-			// ToString(4) throws when the build or revision part is undefined, as with a default
-			// Version.
-			get { return _runtimeVersion.ToString(4); }
+			// Writes only the parts the version defines, so a default Version gives "0.0".
+			get { return _runtimeVersion.ToString(); }
 			// Null or malformed text makes Version.Parse throw while loading.
 			set { _runtimeVersion = Version.Parse(value); }
 		}
