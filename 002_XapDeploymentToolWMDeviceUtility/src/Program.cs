@@ -39,6 +39,7 @@ namespace XapDeploymentTool.WMDeviceUtility {
         const int ExitCode_InfoQueryGeneralException = 101;
         const int ExitCode_BackupGeneralException = 102;
         const int ExitCode_RestoreGeneralException = 103;
+        const int ExitCode_ListDevicesGeneralException = 104;
         #endregion
 
         #region Args
@@ -168,7 +169,9 @@ namespace XapDeploymentTool.WMDeviceUtility {
                 }
             } catch (Exception genearlEx) {
                 // Unauthorized access and no-device failures get localized messages; the exit code
-                // already set by the command is left unchanged.
+                // already set by the command is left unchanged. Listing sets none before it throws.
+                if (arguments.Command == Arguments.MainCommand.ListDevices)
+                    Environment.ExitCode = ExitCode_ListDevicesGeneralException;
                 if (genearlEx is UnauthorizedAccessException) {
                     MessageBox.Show(
                         LocalizationManager.CurrentLocalization.GetLocalizedString("WMDeviceUtility.MsgBox.UnauthorizedAccessException.Text", null),

@@ -137,7 +137,7 @@ namespace XapDeploymentTool.WMDeviceUtility {
         /// </summary>
         public void SetProgress(int value, int max = 0, int min = 0) {
             if (value == 0 && max == 0 && min == 0) {
-                progressBar.Value = 0;
+                progressBar.Value = progressBar.Minimum;
                 progressBar.Style = ProgressBarStyle.Marquee;
             } else {
                 progressBar.Style = ProgressBarStyle.Continuous;

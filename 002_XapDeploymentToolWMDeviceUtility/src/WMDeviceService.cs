@@ -173,11 +173,12 @@ namespace XapDeploymentTool.WMDeviceUtility
         private static void ZipUpAllBackedUpFiles(string deviceID, string backupFilePath, string targetDirName, Action<int, int, int> progressAction)
         {
             string restorePointPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Microsoft\\Windows Phone Update\\" + deviceID + "\\RestorePoint\\" + targetDirName;
-            restorePointPath = String.Format(restorePointPath, deviceID, targetDirName);
             if (!Directory.Exists(restorePointPath))
             {
                 throw new DirectoryNotFoundException(String.Format("Directory \"{0}\" is not found!", restorePointPath));
             }
+            // A bare file name lies in the current folder.
+            backupFilePath = Path.GetFullPath(backupFilePath);
             // Any existing archive at the target path is replaced rather than appended to.
             if (File.Exists(backupFilePath))
             {
@@ -358,10 +359,11 @@ namespace XapDeploymentTool.WMDeviceUtility
                 throw new FileNotFoundException(String.Format("File \"{0}\" is not found.", backupFilePath));
             }
             // The manifest is written to a uniquely named temporary file, because the XML reader
-            // needs a seekable stream positioned back at the start.
+            // needs a seekable stream positioned back at the start. The file goes when the stream
+            // closes, whether or not parsing succeeds.
             string tempFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString() + ".xml");
             var res = new FullBackupInfo();
-            using (FileStream fs = new FileStream(tempFile, FileMode.CreateNew))
+            using (FileStream fs = new FileStream(tempFile, FileMode.CreateNew, FileAccess.ReadWrite, FileShare.None, 4096, FileOptions.DeleteOnClose))
             {
                 using (ICSharpCode.SharpZipLib.Zip.ZipFile zf = new ICSharpCode.SharpZipLib.Zip.ZipFile(backupFilePath))
                 {
@@ -388,32 +390,32 @@ namespace XapDeploymentTool.WMDeviceUtility
                     // Only the children of the first Properties element are read. Reading stops at
                     // its end tag, and unknown elements are skipped.
                     xr.ReadToFollowing("Properties");
-                    while (xr.Read())
+                    xr.Read();
+                    while (!xr.EOF)
                     {
                         switch (xr.LocalName.ToLower())
                         {
                             case ("osversion"):
-                                // ReadElementContentAsString moves the reader past the element, so
-                                // the next Read may skip a sibling. Element names are matched
-                                // without regard to case.
+                                // ReadElementContentAsString moves the reader past the element, onto
+                                // the next node, so the loop goes on without another Read. Element
+                                // names are matched without regard to case.
                                 res.OSVersion = xr.ReadElementContentAsString();
-                                break;
+                                continue;
                             case ("deviceid"):
                                 res.DeviceID = xr.ReadElementContentAsString();
-                                break;
+                                continue;
                             case ("creationdate"):
                                 res.CreationDateTime = xr.ReadElementContentAsString();
-                                break;
+                                continue;
                         }
                         if (String.Compare(xr.LocalName, "Properties", true) == 0 && xr.NodeType == System.Xml.XmlNodeType.EndElement)
                         {
                             break;
                         }
+                        xr.Read();
                     }
                 }
             }
-            // The temporary file is deleted only when parsing succeeds. If an exception occurs,
-            // the file is left in the temp folder.
             if (File.Exists(tempFile))
             {
                 File.Delete(tempFile);
@@ -477,26 +479,25 @@ namespace XapDeploymentTool.WMDeviceUtility
             Exception ex;
             try
             {
-                if (!ValidateBackupZipFileAndUnzip(deviceID, backupFilePath, (value, max, min) =>
-                {
-                    if (progressAction != null)
-                    {
-                        progressInfo.Clear();
-                        progressInfo.Phrase = ProgressPhrase.Restoring | ProgressPhrase.Unzipping;
-                        progressInfo.Max = max;
-                        progressInfo.Min = min;
-                        progressInfo.Value = value;
-                        progressAction(progressInfo);
-                    }
-                }))
-                {
-                    // The device is still acquired at this point. The outer catch turns this into
-                    // the returned exception, but the inner finally that releases the device is
-                    // not reached.
-                    throw new InvalidDataException("Backup file is invalid: probably because the device id is not the same.");
-                }
                 try
                 {
+                    if (!ValidateBackupZipFileAndUnzip(deviceID, backupFilePath, (value, max, min) =>
+                    {
+                        if (progressAction != null)
+                        {
+                            progressInfo.Clear();
+                            progressInfo.Phrase = ProgressPhrase.Restoring | ProgressPhrase.Unzipping;
+                            progressInfo.Max = max;
+                            progressInfo.Min = min;
+                            progressInfo.Value = value;
+                            progressAction(progressInfo);
+                        }
+                    }))
+                    {
+                        // The outer catch turns this into the returned exception, after the inner
+                        // finally has released the device.
+                        throw new InvalidDataException("Backup file is invalid: probably because the device id is not the same.");
+                    }
                     var deviceInfo = device.DeviceInfo;
                     KillZuneProcess();
                     IErrorInfo errorInfo = device.Restore((updateProgress) =>

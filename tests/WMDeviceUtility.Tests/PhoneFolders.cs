@@ -61,12 +61,13 @@ namespace XapDeploymentTool.Tests
             psi.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(Root, "home", "config");
             using (Process process = Process.Start(psi))
             {
-                output = process.StandardOutput.ReadToEnd();
+                var reading = process.StandardOutput.ReadToEndAsync();
                 if (!process.WaitForExit(120000))
                 {
                     process.Kill();
                     throw new TimeoutException("WMDeviceUtility " + arguments);
                 }
+                output = reading.Result;
                 return unchecked((sbyte)process.ExitCode);
             }
         }

@@ -59,6 +59,20 @@ namespace XapDeploymentTool.Tests
             }
         }
 
+        [Fact]
+        public void BackupToABareFileNameWritesIntoTheWorkingFolder()
+        {
+            using (var phones = new PhoneFolders())
+            {
+                string name = "backup-" + System.Guid.NewGuid().ToString("N") + ".zip";
+                string output;
+                Assert.Equal(0, phones.Run("/backup /filepath " + name + " /deviceid " + PhoneFolders.PhoneA, out output));
+                string backup = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, name);
+                Assert.True(File.Exists(backup));
+                File.Delete(backup);
+            }
+        }
+
         [Theory]
         [InlineData("", -1)]
         [InlineData("/backup /filepath", -2)]
