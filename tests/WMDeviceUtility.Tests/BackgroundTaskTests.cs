@@ -58,6 +58,14 @@ namespace XapDeploymentTool.Tests
             task.Execute();
             WaitFor(task);
             Assert.Null(task.CapturedException);
+
+            bool ran = false;
+            task.GenericStartExecuting += (s, e) => { throw new InvalidOperationException("start failed"); };
+            task.TaskHandler = parameter => ran = true;
+            task.Execute();
+            WaitFor(task);
+            Assert.Equal("start failed", task.CapturedException.Message);
+            Assert.False(ran);
         }
     }
 }

@@ -44,6 +44,43 @@ namespace XapDeploymentTool.Tests
             Directory.Delete(dir, true);
         }
 
+        /// <summary>
+        /// Gives at most 1000 bytes a read, as a network stream may.
+        /// </summary>
+        private sealed class ShortReadStream : MemoryStream
+        {
+            public ShortReadStream(byte[] data) : base(data) { }
+
+            public override int Read(byte[] buffer, int offset, int count)
+            {
+                return base.Read(buffer, offset, Math.Min(count, 1000));
+            }
+        }
+
+        [Fact]
+        public void EntriesReadInShortPiecesAreExtractedWhole()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            byte[] data = new byte[25000];
+            new Random(1).NextBytes(data);
+            var zipped = new MemoryStream();
+            using (var stream = new ZipOutputStream(zipped) { IsStreamOwner = false })
+            {
+                stream.PutNextEntry(new ZipEntry("big.bin") { CompressionMethod = CompressionMethod.Stored, Size = data.Length });
+                stream.Write(data, 0, data.Length);
+            }
+            using (var zip = new ZipFile(new ShortReadStream(zipped.ToArray())))
+            {
+                ZipFileUtility.ExtractAll(zip, Path.Combine(dir, "all"));
+                var copy = new MemoryStream();
+                ZipFileUtility.ExtractFileToStream(zip, zip[0], copy);
+                Assert.Equal(data, copy.ToArray());
+            }
+            Assert.Equal(data, File.ReadAllBytes(Path.Combine(dir, "all", "big.bin")));
+            Directory.Delete(dir, true);
+        }
+
         [Fact]
         public void ExtractFileTakesOnlyTheNamedEntry()
         {

@@ -55,14 +55,14 @@ namespace XapDeploymentTool.BackgroundTasks
 
             _isCompleted = false;
 
-            CallStartExecutingEventHandlers(backgroundTaskParameter);
-
             // The handler's exception is stored, not rethrown, so callers read CapturedException
-            // after completion. An exception in a StartExecuting handler is not caught and ends
-            // the thread before this point.
+            // after completion. An exception in a StartExecuting handler is stored the same way,
+            // and the handler is then not run.
             _capturedException = null;
             try
             {
+                CallStartExecutingEventHandlers(backgroundTaskParameter);
+
                 if (_taskHandler != null)
                     _taskHandler.Invoke(param);
             }

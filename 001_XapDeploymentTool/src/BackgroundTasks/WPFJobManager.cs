@@ -101,8 +101,21 @@ namespace XapDeploymentTool.BackgroundTasks
                         actualParameters = jobInfo.DynamicObtainParameters(actualParameters);
 
                     // The job runs synchronously on the UI thread. If it starts asynchronous work,
-                    // the completion check is what detects the end.
-                    _dispatcher.Invoke(jobInfo.JobHandler, actualParameters);
+                    // the completion check is what detects the end. A job that throws fails as a
+                    // failed completion check does, before the exception goes on.
+                    try
+                    {
+                        _dispatcher.Invoke(jobInfo.JobHandler, actualParameters);
+                    }
+                    catch
+                    {
+                        jobInfo.IsExecuting = false;
+                        lock (_jobList)
+                        {
+                            _jobList.Clear();
+                        }
+                        throw;
+                    }
                     _dispatcher.BeginInvoke(new ExecuteJobHandler(this.JobExecute));
                 }
                 else

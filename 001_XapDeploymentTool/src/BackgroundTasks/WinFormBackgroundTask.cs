@@ -51,8 +51,9 @@ namespace XapDeploymentTool.BackgroundTasks
         {
             // Invoke needs a window handle, so this spins until the form is shown. If the form is
             // never shown, the worker waits forever; if it is called on the UI thread before the
-            // handle exists, it deadlocks.
-            while (!WinForm.IsHandleCreated)
+            // handle exists, it deadlocks. A closed and disposed form ends the wait, and Invoke
+            // then throws, which the task captures.
+            while (!WinForm.IsHandleCreated && !WinForm.IsDisposed)
             {
                 Thread.Sleep(1);
             }
@@ -63,7 +64,7 @@ namespace XapDeploymentTool.BackgroundTasks
 
         protected override void CallCompletedEventHandlers(BackgroundTaskEventArgs<TEventArgs> eventArgs)
         {
-            while (!WinForm.IsHandleCreated)
+            while (!WinForm.IsHandleCreated && !WinForm.IsDisposed)
             {
                 Thread.Sleep(1);
             }
@@ -72,7 +73,7 @@ namespace XapDeploymentTool.BackgroundTasks
 
         public override void CallBackgroundTaskExecutingEventHandlers(BackgroundTaskEventArgs<TEventArgs> eventArgs)
         {
-            while (!WinForm.IsHandleCreated)
+            while (!WinForm.IsHandleCreated && !WinForm.IsDisposed)
             {
                 Thread.Sleep(1);
             }

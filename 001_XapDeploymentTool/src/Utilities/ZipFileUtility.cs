@@ -34,8 +34,8 @@ namespace XapDeploymentTool.Utilities
             return fullPath.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase);
         }
         /// <summary>
-        /// Copies one entry's data into the caller's stream in 10 KB reads. The caller keeps
-        /// ownership of the stream and it is not closed here.
+        /// Copies one entry's data into the caller's stream in reads of up to 10 KB, until the entry
+        /// ends. The caller keeps ownership of the stream and it is not closed here.
         /// </summary>
         public static void ExtractFileToStream(ZipFile zipFile, ZipEntry zipFileEntry, Stream stream)
         {
@@ -44,7 +44,7 @@ namespace XapDeploymentTool.Utilities
                 const int c_bufferSize = 10 * 1024;
                 byte[] buffer = new byte[c_bufferSize];
                 int bufferCount = 0;
-                while ((bufferCount = sourceStream.Read(buffer, 0, buffer.Length)) == buffer.Length)
+                while ((bufferCount = sourceStream.Read(buffer, 0, buffer.Length)) != 0)
                 {
                     stream.Write(buffer, 0, bufferCount);
                 }
@@ -121,7 +121,7 @@ namespace XapDeploymentTool.Utilities
                         const int c_bufferSize = 10*1024;
                         byte[] buffer = new byte[c_bufferSize];
                         int bufferCount = 0;
-                        while ((bufferCount = sourceStream.Read(buffer, 0, buffer.Length)) == buffer.Length)
+                        while ((bufferCount = sourceStream.Read(buffer, 0, buffer.Length)) != 0)
                         {
                             fileStream.Write(buffer, 0, bufferCount);
                         }
