@@ -96,6 +96,7 @@ namespace XapDeploymentTool.Tests
             {
                 bool completedRaised = false;
                 string tempFile = null;
+                Exception secondStart = null;
                 downloader.Completed += (s, e) => completedRaised = true;
                 Assert.Throws<InvalidOperationException>(() => downloader.Cancel());
 
@@ -104,6 +105,7 @@ namespace XapDeploymentTool.Tests
                     tempFile = state.TargetFilePath;
                     if (state.DownloadedLength > 0)
                     {
+                        secondStart = Record.Exception(() => downloader.PerformDownloadAsync(server.Address + "d.bin", null));
                         downloader.Cancel();
                         gate.Set();
                     }
@@ -113,6 +115,32 @@ namespace XapDeploymentTool.Tests
                 Assert.False(completedRaised);
                 Assert.Null(downloader.ResultFilePath);
                 Assert.False(File.Exists(tempFile));
+                Assert.IsType<InvalidOperationException>(secondStart);
+                Assert.Equal(new[] { "/c.bin" }, server.RequestPaths);
+            }
+        }
+
+        [Fact]
+        public void ACancelAfterTheLastReadLeavesTheNextDownloadWhole()
+        {
+            using (var server = new LocalHttpServer(context => Send(context, Body)))
+            using (var downloader = new URLDownloader())
+            {
+                downloader.PerformDownloadAsync(server.Address + "a.bin", state =>
+                {
+                    if (state.DownloadedLength == Body.Length)
+                    {
+                        downloader.Cancel();
+                    }
+                });
+                WaitFor(downloader);
+                File.Delete(downloader.ResultFilePath);
+
+                downloader.PerformDownloadAsync(server.Address + "b.bin", null);
+                WaitFor(downloader);
+
+                Assert.Equal(Body, File.ReadAllBytes(downloader.ResultFilePath));
+                File.Delete(downloader.ResultFilePath);
             }
         }
 

@@ -15,7 +15,7 @@ namespace XapDeploymentTool.Marketplace
         private string _resultFilePath;
         /// <summary>
         /// Auto-reset, so one Set() stops at most one read loop; the worker clears the signal when
-        /// it observes it.
+        /// it observes it, and each new async download clears one that came after the last read.
         /// </summary>
         private EventWaitHandle _cancelWaitEventHandle = new EventWaitHandle(false, EventResetMode.AutoReset);
         private Thread _currentThread = null;
@@ -47,14 +47,19 @@ namespace XapDeploymentTool.Marketplace
         {
             if (string.IsNullOrWhiteSpace(url))
                 throw new ArgumentNullException("url");
+            // Refuses to start while an async download is running, because both paths share
+            // _resultFilePath and _isCompleted.
+            if (_currentThread != null)
+                throw new InvalidOperationException("A async download task is under way.");
             // Cleared first so a failed download leaves no stale path from an earlier run.
             _resultFilePath = null;
             _isCompleted = false;
+            string targetFilePath = null;
             try
             {
                 // GetTempFileName creates an empty file on disk; if the request or read throws,
-                // that file stays behind.
-                string targetFilePath = Path.GetTempFileName();
+                // the catch below deletes it.
+                targetFilePath = Path.GetTempFileName();
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
                 
                 using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
@@ -86,6 +91,12 @@ namespace XapDeploymentTool.Marketplace
                     }
                 }
                 return _resultFilePath = targetFilePath;
+            }
+            catch
+            {
+                if (targetFilePath != null)
+                    File.Delete(targetFilePath);
+                throw;
             }
             finally
             {
@@ -199,10 +210,16 @@ namespace XapDeploymentTool.Marketplace
                     }
                 }
             }
+            catch (Exception)
+            {
+                // A network or disk error ends the download as a cancel does, on this thread
+                // rather than the whole process.
+                cancelled = true;
+            }
             finally
             {
-                // A cancelled download deletes its partial file and reports a null path. With a
-                // null path Completed does not reach subscribers, because the args constructor
+                // A cancelled or failed download deletes its partial file and reports a null path.
+                // With a null path Completed does not reach subscribers, because the args constructor
                 // throws inside the swallowed catch.
                 if (cancelled)
                 {
@@ -217,6 +234,8 @@ namespace XapDeploymentTool.Marketplace
         {
             if (string.IsNullOrWhiteSpace(url))
                 throw new ArgumentNullException("url");
+            if (_currentThread != null)
+                throw new InvalidOperationException("A async download task is under way.");
             // The request and the response headers are fetched on the calling thread, so
             // connection errors throw here; only the body is read in the background.
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
@@ -229,8 +248,7 @@ namespace XapDeploymentTool.Marketplace
 
             threadParam.WebResponse = response;
             threadParam.ProgressAction = progressCallBack;
-            // This overload does not check _currentThread, so a second call starts another worker
-            // on the same fields.
+            _cancelWaitEventHandle.Reset();
             _currentThread = new Thread(new ParameterizedThreadStart(AsyncThreadExecute));
             _currentThread.Start(threadParam);
         }
@@ -264,10 +282,11 @@ namespace XapDeploymentTool.Marketplace
                     {
                     }
                 }
-                _isCompleted = true;
-                // Cleared last. Cancel and Dispose poll this field, so it marks the moment the
-                // worker has finished.
+                // Cleared after the Completed handlers and before the completed flag. Cancel and
+                // Dispose poll this field, so it marks the moment the worker has finished, and a
+                // caller that sees IsCompleted can start the next download.
                 _currentThread = null;
+                _isCompleted = true;
             }
         }
 
@@ -302,7 +321,9 @@ namespace XapDeploymentTool.Marketplace
             }
             if (_currentThread != null)
             {
-                Cancel();
+                // Signals the worker directly: Cancel would throw if the worker cleared the field
+                // since the check.
+                _cancelWaitEventHandle.Set();
             }
             // Busy-waits until the worker clears _currentThread, so the wait handle is never
             // disposed while the worker may still poll it.

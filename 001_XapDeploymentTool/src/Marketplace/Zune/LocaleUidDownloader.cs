@@ -43,8 +43,7 @@ namespace XapDeploymentTool.Marketplace.Zune
                 throw new ArgumentException("downloadRequiredObj is invalid!");
             if(downloadRequiredObj.DownloadParams.Length < 2)
                 throw new ArgumentException("DownloadParams are not filled completely.");
-            // Calls the string overload directly, so the base check for a running download is not
-            // made here.
+            // The string overload refuses to start while another download is running.
             base.PerformDownloadAsync(string.Format(downloadRequiredObj.DownloadParams[0], _locale, downloadRequiredObj.DownloadParams[1]), progressCallBack);
         }
         #endregion Methods
