@@ -22,10 +22,12 @@ namespace XapDeploymentTool.Marketplace.Zune
             {
                 ItemPublisher publisher = new ItemPublisher();
 
-                // Steps past the opening tag so the loop sees the children.
+                // Steps past the opening tag so the loop sees the children. A self-closing
+                // publisher has none and no end tag, so the reader only steps past it.
+                bool isEmptyElement = xmlReader.IsEmptyElement;
                 xmlReader.Read();
 
-                while (true)
+                while (!isEmptyElement && !xmlReader.EOF)
                 {
                     if (string.Compare(xmlReader.NamespaceURI, "http://schemas.zune.net/catalog/apps/2008/02", true) == 0)
                     {
@@ -44,8 +46,7 @@ namespace XapDeploymentTool.Marketplace.Zune
                         if ((string.Compare(xmlReader.LocalName, "publisher", true) == 0) && (xmlReader.NodeType == XmlNodeType.EndElement))
                             break;
                     }
-                    // Any other node is stepped over. A feed that ends before the closing
-                    // publisher tag makes this loop spin forever at end of file.
+                    // Any other node is stepped over, up to the end of the input.
                     xmlReader.Read();
                 }
                 return publisher;

@@ -191,8 +191,8 @@ namespace XapDeploymentTool.Marketplace.Zune
         #region ISupportAutoDownload Members
 
         /// <summary>
-        /// Rebuilds the child list each time: entries first, then screenshots. Throws if
-        /// Screenshots was never set, because foreach over null fails.
+        /// Rebuilds the child list each time: entries first, then screenshots, if the feed had
+        /// any.
         /// </summary>
         void ISupportAutoDownload.Reset()
         {
@@ -204,7 +204,7 @@ namespace XapDeploymentTool.Marketplace.Zune
                 {
                     childList.Add(entry);
                 }
-                foreach (XmlNodeScreenshot screenshot in this.Screenshots)
+                foreach (XmlNodeScreenshot screenshot in this.Screenshots ?? new XmlNodeScreenshot[0])
                 {
                     childList.Add(screenshot);
                 }

@@ -22,8 +22,11 @@ namespace XapDeploymentTool.Marketplace.Zune
                    xmlReader.NodeType == XmlNodeType.Element)
             {
                 XmlNodeImage image = new XmlNodeImage();
+                // A self-closing image has no children and no end tag, so the reader only steps
+                // past it; the end of the input also ends the loop.
+                bool isEmptyElement = xmlReader.IsEmptyElement;
                 xmlReader.Read();
-                while (true)
+                while (!isEmptyElement && !xmlReader.EOF)
                 {
                     if (string.Compare(xmlReader.NamespaceURI, "http://schemas.zune.net/catalog/apps/2008/02", true) == 0)
                     {

@@ -23,8 +23,11 @@ namespace XapDeploymentTool.Marketplace.Zune
                    xmlReader.NodeType == XmlNodeType.Element)
             {
                 XmlNodeScreenshot screenshot = new XmlNodeScreenshot();
+                // A self-closing screenshot has no children and no end tag, so the reader only
+                // steps past it.
+                bool isEmptyElement = xmlReader.IsEmptyElement;
                 xmlReader.Read();
-                while (xmlReader.Read())
+                while (!isEmptyElement && !xmlReader.EOF)
                 {
                     if (string.Compare(xmlReader.NamespaceURI, "http://schemas.zune.net/catalog/apps/2008/02", true) == 0)
                     {
@@ -61,10 +64,11 @@ namespace XapDeploymentTool.Marketplace.Zune
                    xmlReader.NodeType == XmlNodeType.Element)
             {
                 List<XmlNodeScreenshot> screenshots = new List<XmlNodeScreenshot>();
+                // A self-closing screenshots element has no children and no end tag, so the reader
+                // only steps past it; the end of the input also ends the loop.
+                bool isEmptyElement = xmlReader.IsEmptyElement;
                 xmlReader.Read();
-                // The loop has no other exit, so input that ends before the closing screenshots
-                // element keeps it from ever reaching break.
-                while (true)
+                while (!isEmptyElement && !xmlReader.EOF)
                 {
                     if (string.Compare(xmlReader.NamespaceURI, "http://schemas.zune.net/catalog/apps/2008/02", true) == 0)
                     {
