@@ -68,7 +68,6 @@ namespace XapDeploymentTool.Tests
             Directory.Delete(Path.Combine(_phones.Devices, "A"), true);
             var error = Assert.IsType<SmartDeviceException>(WindowsPhoneUtility.ConnectToDevice(unplugged));
             Assert.Equal(unchecked((int)0x89731812), error.ErrorCode);
-            WindowsPhoneUtility.DisconnectDevice(unplugged);
         }
 
         [Fact]

@@ -92,12 +92,8 @@ namespace XapDeploymentTool.Utilities
                 }
             }
             {
-                // Inherited attributes are included. Any part still missing stays empty.
-                object[] attrs = assembly.GetCustomAttributes(typeof(AssemblyVersionAttribute), true);
-                if (attrs.Length > 0)
-                {
-                    version = (attrs[0] as AssemblyVersionAttribute).Version;
-                }
+                // The assembly version is kept in the assembly's name, not as a custom attribute.
+                version = assembly.GetName().Version.ToString();
             }
             #endregion // Assembly Inspection
 

@@ -88,8 +88,9 @@ namespace XapDeploymentTool.WindowsPhoneUtilities
                     return null;
                 };
 
-                // Creates the destination folder so ZipFile.Create can write the archive there.
-                string sharedDir = Path.GetDirectoryName(backupFilePath);
+                // Creates the destination folder so ZipFile.Create can write the archive there. A
+                // bare file name lies in the current folder.
+                string sharedDir = Path.GetDirectoryName(Path.GetFullPath(backupFilePath));
                 if (!Directory.Exists(sharedDir))
                 {
                     Directory.CreateDirectory(sharedDir);
@@ -316,7 +317,7 @@ namespace XapDeploymentTool.WindowsPhoneUtilities
                 throw new ArgumentNullException("device");
             }
 
-            if (string.IsNullOrWhiteSpace(backupFilePath) && !File.Exists(backupFilePath))
+            if (string.IsNullOrWhiteSpace(backupFilePath) || !File.Exists(backupFilePath))
             {
                 throw new ArgumentException("backupFilePath parameter should point to a exsiting file.");
             }
@@ -332,9 +333,12 @@ namespace XapDeploymentTool.WindowsPhoneUtilities
                 return connectException;
             }
 
+            // The backup is extracted here; the folder is deleted when recovery ends, however it
+            // ends.
+            string tempDir = null;
             try
             {
-                string tempDir = System.IO.Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+                tempDir = System.IO.Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
                 while (System.IO.Directory.Exists(tempDir))
                 {
                     tempDir = System.IO.Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
@@ -560,6 +564,10 @@ namespace XapDeploymentTool.WindowsPhoneUtilities
             finally
             {
                 DisconnectDevice(device);
+                if (tempDir != null && Directory.Exists(tempDir))
+                {
+                    Directory.Delete(tempDir, true);
+                }
             }
             return null;
         }
@@ -770,7 +778,9 @@ namespace XapDeploymentTool.WindowsPhoneUtilities
             // Reference count shared by all callers and all devices. Nested calls, such as
             // AppRecovery calling InstallXapFileIntoPhone, each connect and disconnect, and the
             // device is only dropped when the count falls to zero. It is raised before the early
-            // return, so an already-connected device still needs a matching DisconnectDevice.
+            // return, so an already-connected device still needs a matching DisconnectDevice. A
+            // failed connection gives its count back, so callers that get an error do not
+            // disconnect.
             _connectionCount++;
             if (device.IsConnected())
             {
@@ -801,6 +811,7 @@ namespace XapDeploymentTool.WindowsPhoneUtilities
                         }
                         else
                         {
+                            _connectionCount--;
                             return x;
                         }
                     }
@@ -823,6 +834,7 @@ namespace XapDeploymentTool.WindowsPhoneUtilities
             }
             catch (Exception x)
             {
+                _connectionCount--;
                 return x;
             }
         }
@@ -1260,9 +1272,10 @@ namespace XapDeploymentTool.WindowsPhoneUtilities
                         XapFileMobileInfo mobileInfo = ReadXapFileMobileInfoFromPhone(remoteApp, appConfig);
                         bool updateSuccess = true;
 
-                        // Versions are compared as case-insensitive strings. When the device copy
-                        // is equal or greater, nothing is sent, and the finally still disconnects.
-                        if (mobileInfo != null && string.Compare(mobileInfo.Version, xapFile.Version, true)>=0)
+                        // Versions are compared part by part, so 10.0 is above 9.0. When the device
+                        // copy is equal or greater, nothing is sent, and the finally still
+                        // disconnects.
+                        if (mobileInfo != null && new Version(mobileInfo.Version) >= new Version(xapFile.Version))
                         {
                             //App is higher than should be, no need to update.
                             xapFile.Status = StatusType.Installed;
@@ -1523,8 +1536,15 @@ namespace XapDeploymentTool.WindowsPhoneUtilities
             {
                 throw new FileNotFoundException(string.Format("File \"{0}\" is not found!", Path.GetFileName(tempPath)));
             }
-            var deviceDetails = XmlSerializableObject.LoadFromFile<DeviceInfoDetails>(tempPath);
-            phoneDetails.DeviceInfo = deviceDetails;
+            try
+            {
+                var deviceDetails = XmlSerializableObject.LoadFromFile<DeviceInfoDetails>(tempPath);
+                phoneDetails.DeviceInfo = deviceDetails;
+            }
+            finally
+            {
+                File.Delete(tempPath);
+            }
         }
 
         public static PhoneDetails QueryPhoneDetails(Device device = null, string deviceID = null, AppConfiguration appConfig = null)

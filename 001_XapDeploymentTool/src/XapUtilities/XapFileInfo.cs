@@ -402,17 +402,17 @@ namespace XapDeploymentTool.XapUtilities
             }
             set
             {
-                // Status raises no notification under its own name, only for the three values
-                // derived from it; a binding to Status itself will not refresh.
+                // Status notifies under its own name and for the values derived from it.
+                this.CallPropertyChangingEventHandler("Status", value);
+                this.CallPropertyChangingEventHandler("CanBeCancelled", GetCanBeCancelledFromStatus(value));
                 this.CallPropertyChangingEventHandler("StatusString", GetStatusString(value));
-                // The changing event for RemovableToVisibility carries the bool from
-                // GetCanBeCancelledFromStatus, not a Visibility, unlike the other derived
-                // visibility notifications.
-                this.CallPropertyChangingEventHandler("RemovableToVisibility", GetCanBeCancelledFromStatus(value));
+                this.CallPropertyChangingEventHandler("RemovableToVisibility", GetCanBeCancelledFromStatus(value) ? Visibility.Visible : Visibility.Hidden);
                 this.CallPropertyChangingEventHandler("StatusVisibility", GetStatusVisibility(value));
 
                 _status = value;
                 
+                this.CallPropertyChangedEventHandler("Status");
+                this.CallPropertyChangedEventHandler("CanBeCancelled");
                 this.CallPropertyChangedEventHandler("StatusString");
                 this.CallPropertyChangedEventHandler("RemovableToVisibility");
                 this.CallPropertyChangedEventHandler("StatusVisibility");
