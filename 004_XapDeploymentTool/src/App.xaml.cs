@@ -17,9 +17,9 @@ namespace XapDeploymentTool
 
         public App()
         {
-            // This is the working directory at startup, which is not necessarily the folder that
-            // holds the executable.
-            _currentAppDir = Directory.GetCurrentDirectory();
+            // The folder that holds the executable and the files shipped beside it, wherever the
+            // program is started from.
+            _currentAppDir = AppDomain.CurrentDomain.BaseDirectory;
 
         }
 

@@ -97,8 +97,8 @@ namespace XapDeploymentTool
                 dirPath = Path.GetDirectoryName(remoteFileInfo.Name.ToLower());
             }
             
-            // The name is lowercased above but node paths may not be, so this equality ignores
-            // case. The StartsWith tests below are case-sensitive, though.
+            // The name is lowercased above but node paths may not be, so this equality and the
+            // prefix tests below ignore case.
             if (string.Compare(dirPath, dirEntry.Path, true) == 0)
             {
                 return dirEntry;    
@@ -107,15 +107,14 @@ namespace XapDeploymentTool
             // When the target lies under this node, descend into a child folder whose path is a
             // prefix of the target, or create the missing folder node. Otherwise restart from the
             // root. The caller passes the previous parent as a hint, so siblings that sort next to
-            // each other are found without walking the tree from the top.
-            if (dirPath.StartsWith(dirEntry.Path))
+            // each other are found without walking the tree from the top. The prefix tests end at a
+            // separator, so a folder "\a" does not take a target under "\ab".
+            if ((dirPath + @"\").StartsWith(dirEntry.Path + @"\", StringComparison.OrdinalIgnoreCase))
             {
                 foreach (DisplayItem_FileInfo dirChild in dirEntry.FolderChildren)
                 {
-                    // StartsWith is a plain prefix test, so a child "\a" also matches a target
-                    // under "\ab". The first such child in FolderChildren order wins.
                     if (dirChild.IsDirectory &&
-                        dirPath.StartsWith(dirChild.Path))
+                        (dirPath + @"\").StartsWith(dirChild.Path + @"\", StringComparison.OrdinalIgnoreCase))
                     {
                         return ObtainRightParentDir(remoteFileInfo, dirChild, rootDirEntry);   
                     }
@@ -134,7 +133,8 @@ namespace XapDeploymentTool
             else
             {
                 // This recursion ends only if the root path is a prefix of every dirPath. An entry
-                // outside the root would recurse on the root forever.
+                // outside the root would recurse on the root forever; every listed entry lies
+                // under it.
                 return ObtainRightParentDir(remoteFileInfo, rootDirEntry, rootDirEntry);
             }
         }
@@ -157,105 +157,111 @@ namespace XapDeploymentTool
 
             if (ConnectDevice())
             {
-                RemoteIsolatedStorageFile isoStore = _device.GetApplication(_productID).GetIsolatedStore();
-
-                List<RemoteFileInfo> allDeviceFiles = new List<RemoteFileInfo>();
                 try
                 {
-                    // A listing failure is swallowed and treated as an empty store, so the dialog
-                    // shows only the root instead of an error.
-                    WindowsPhoneUtility.GetAllDeviceFilesAndFolders(allDeviceFiles, isoStore, _rootDirPath, "");
-                }
-                catch
-                {
-                    allDeviceFiles = new List<RemoteFileInfo>();
-                }
+                    RemoteIsolatedStorageFile isoStore = _device.GetApplication(_productID).GetIsolatedStore();
 
-                eventArgs = new WPFProgressBackgroundTaskEventArgs(
-                    0, allDeviceFiles.Count, 0, ProgressDialogTaskAdditionalInfo.GetAdditionalInfo(
-                    WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.RefreshDeviceFileSystem.Title", null),
-                    WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.RefreshDeviceFileSystem.Refreshing", null))
-                    );
-                btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 10, eventArgs);
-
-                // A case-insensitive sort by full name puts each folder right before its contents.
-                // This lets currentDirEntry act as a hint for the entry that follows.
-                allDeviceFiles.Sort((RemoteFileInfo x, RemoteFileInfo y) =>
-                    {
-                        return string.Compare(x.Name, y.Name, true);
-                    });
-
-                RemoteFileInfo deviceFileItem;
-
-                DisplayItem_FileInfo rootDirEntry = new DisplayItem_FileInfo(null);
-                DisplayItem_FileInfo currentDirEntry = rootDirEntry;
-                DisplayItem_FileInfo childFileEntry = null;
-
-                rootDirEntry.Name = WPFUILocalization.GetFormatedLocalizedString(this.LocalizationMgr, this, "Title", new string[] { _xapFileInfo.SoftwareName });
-                // _rootDirPath ends in a backslash, so GetDirectoryName drops only that trailing
-                // separator. Example: "\Applications\Data\{guid}\Data\IsolatedStore\" gives
-                // "...\IsolatedStore".
-                rootDirEntry.Path = Path.GetDirectoryName(_rootDirPath);
-
-                // Cancelling stops the walk early. The partial tree is still returned and shown.
-                for (int fileIdx = 0; fileIdx < allDeviceFiles.Count; fileIdx++)
-                {
-                    if (progTaskParam.ProgressDialog.Canceled)
-                    {
-                        break;
-                    }
-
+                    List<RemoteFileInfo> allDeviceFiles = new List<RemoteFileInfo>();
                     try
                     {
-                        deviceFileItem = allDeviceFiles[fileIdx];
-
-                        // For a directory entry this returns the node for the directory itself.
-                        // For a file it returns the file's parent folder.
-                        currentDirEntry = ObtainRightParentDir(deviceFileItem, currentDirEntry, rootDirEntry);
-
-                        if (deviceFileItem.IsDirectory())
-                        {
-                            currentDirEntry.CreationTime = deviceFileItem.CreationTime;
-                            currentDirEntry.FileAttribute = deviceFileItem.FileAttribute;
-                            currentDirEntry.LastAccessTime = deviceFileItem.LastAccessTime;
-                            currentDirEntry.LastWriteTime = deviceFileItem.LastWriteTime;
-                            currentDirEntry.Length = deviceFileItem.Length;
-                        }
-                        else
-                        {
-                            childFileEntry = new DisplayItem_FileInfo(currentDirEntry);
-                            childFileEntry.IsDirectory = false;
-                            childFileEntry.Name = Path.GetFileName(deviceFileItem.Name);
-                            childFileEntry.Path = deviceFileItem.Name;
-                            childFileEntry.CreationTime = deviceFileItem.CreationTime;
-                            childFileEntry.FileAttribute = deviceFileItem.FileAttribute;
-                            childFileEntry.LastAccessTime = deviceFileItem.LastAccessTime;
-                            childFileEntry.LastWriteTime = deviceFileItem.LastWriteTime;
-                            childFileEntry.Length = deviceFileItem.Length;
-                            currentDirEntry.FileChildren.Add(childFileEntry);
-                        }
+                        // A listing failure is swallowed and treated as an empty store, so the dialog
+                        // shows only the root instead of an error.
+                        WindowsPhoneUtility.GetAllDeviceFilesAndFolders(allDeviceFiles, isoStore, _rootDirPath, "");
                     }
-                    finally
+                    catch
                     {
-                        // In finally so the progress count still advances when an entry throws.
-                        // The exception still leaves the method and is reported by the completed
-                        // handler.
-                        eventArgs = new WPFProgressBackgroundTaskEventArgs(
-                            0, allDeviceFiles.Count, fileIdx + 1, null);
-                        btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 11, eventArgs);
+                        allDeviceFiles = new List<RemoteFileInfo>();
                     }
+
+                    eventArgs = new WPFProgressBackgroundTaskEventArgs(
+                        0, allDeviceFiles.Count, 0, ProgressDialogTaskAdditionalInfo.GetAdditionalInfo(
+                        WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.RefreshDeviceFileSystem.Title", null),
+                        WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.RefreshDeviceFileSystem.Refreshing", null))
+                        );
+                    btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 10, eventArgs);
+
+                    // A case-insensitive sort by full name puts each folder right before its contents.
+                    // This lets currentDirEntry act as a hint for the entry that follows.
+                    allDeviceFiles.Sort((RemoteFileInfo x, RemoteFileInfo y) =>
+                        {
+                            return string.Compare(x.Name, y.Name, true);
+                        });
+
+                    RemoteFileInfo deviceFileItem;
+
+                    DisplayItem_FileInfo rootDirEntry = new DisplayItem_FileInfo(null);
+                    DisplayItem_FileInfo currentDirEntry = rootDirEntry;
+                    DisplayItem_FileInfo childFileEntry = null;
+
+                    rootDirEntry.Name = WPFUILocalization.GetFormatedLocalizedString(this.LocalizationMgr, this, "Title", new string[] { _xapFileInfo.SoftwareName });
+                    // _rootDirPath ends in a backslash, so GetDirectoryName drops only that trailing
+                    // separator. Example: "\Applications\Data\{guid}\Data\IsolatedStore\" gives
+                    // "...\IsolatedStore".
+                    rootDirEntry.Path = Path.GetDirectoryName(_rootDirPath);
+
+                    // Cancelling stops the walk early. The partial tree is still returned and shown.
+                    for (int fileIdx = 0; fileIdx < allDeviceFiles.Count; fileIdx++)
+                    {
+                        if (progTaskParam.ProgressDialog.Canceled)
+                        {
+                            break;
+                        }
+
+                        try
+                        {
+                            deviceFileItem = allDeviceFiles[fileIdx];
+
+                            // For a directory entry this returns the node for the directory itself.
+                            // For a file it returns the file's parent folder.
+                            currentDirEntry = ObtainRightParentDir(deviceFileItem, currentDirEntry, rootDirEntry);
+
+                            if (deviceFileItem.IsDirectory())
+                            {
+                                currentDirEntry.CreationTime = deviceFileItem.CreationTime;
+                                currentDirEntry.FileAttribute = deviceFileItem.FileAttribute;
+                                currentDirEntry.LastAccessTime = deviceFileItem.LastAccessTime;
+                                currentDirEntry.LastWriteTime = deviceFileItem.LastWriteTime;
+                                currentDirEntry.Length = deviceFileItem.Length;
+                            }
+                            else
+                            {
+                                childFileEntry = new DisplayItem_FileInfo(currentDirEntry);
+                                childFileEntry.IsDirectory = false;
+                                childFileEntry.Name = Path.GetFileName(deviceFileItem.Name);
+                                childFileEntry.Path = deviceFileItem.Name;
+                                childFileEntry.CreationTime = deviceFileItem.CreationTime;
+                                childFileEntry.FileAttribute = deviceFileItem.FileAttribute;
+                                childFileEntry.LastAccessTime = deviceFileItem.LastAccessTime;
+                                childFileEntry.LastWriteTime = deviceFileItem.LastWriteTime;
+                                childFileEntry.Length = deviceFileItem.Length;
+                                currentDirEntry.FileChildren.Add(childFileEntry);
+                            }
+                        }
+                        finally
+                        {
+                            // In finally so the progress count still advances when an entry throws.
+                            // The exception still leaves the method and is reported by the completed
+                            // handler.
+                            eventArgs = new WPFProgressBackgroundTaskEventArgs(
+                                0, allDeviceFiles.Count, fileIdx + 1, null);
+                            btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 11, eventArgs);
+                        }
+                    }
+
+                    eventArgs = new WPFProgressBackgroundTaskEventArgs(
+                        0, 0, 0, ProgressDialogTaskAdditionalInfo.GetAdditionalInfo(
+                        WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.RefreshDeviceFileSystem.Title", null),
+                        WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.RefreshDeviceFileSystem.Finalizing", null))
+                        );
+                    btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 10, eventArgs);
+
+                    ((ITaskResult)btParam.BackgroundTaskContext).Result = rootDirEntry;
                 }
-
-                eventArgs = new WPFProgressBackgroundTaskEventArgs(
-                    0, 0, 0, ProgressDialogTaskAdditionalInfo.GetAdditionalInfo(
-                    WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.RefreshDeviceFileSystem.Title", null),
-                    WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.RefreshDeviceFileSystem.Finalizing", null))
-                    );
-                btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 10, eventArgs);
-
-                DisconnectDevice();
-
-                ((ITaskResult)btParam.BackgroundTaskContext).Result = rootDirEntry;
+                finally
+                {
+                    // Disconnects even when a transfer throws.
+                    DisconnectDevice();
+                }
             }
         }
 
@@ -326,57 +332,63 @@ namespace XapDeploymentTool
 
             if (ConnectDevice())
             {
-                RemoteIsolatedStorageFile isoStore = _device.GetApplication(_productID).GetIsolatedStore();
-
-                eventArgs = new WPFProgressBackgroundTaskEventArgs(
-                    0, opParam.FileNames.Length, 0, ProgressDialogTaskAdditionalInfo.GetAdditionalInfo(
-                    WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.AddFilesIntoDevice.Title", null),
-                    WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.AddFilesIntoDevice.Adding", null))
-                    );
-                btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 11, eventArgs);
-
-                string fileName;
-                string targetDeviceFilePath;
-                // DirInfo.Path is an absolute device path. The store API expects paths relative to
-                // _rootDirPath, hence the Remove below.
-                string targetDeviceDirPath = opParam.DirInfo.Path.Replace(@"\\", @"\");
-
-                for (int fileIdx = 0; fileIdx < opParam.FileNames.Length; fileIdx++)
+                try
                 {
-                    if (progTaskParam.ProgressDialog.Canceled)
-                    {
-                        break;
-                    }
-
-                    fileName = opParam.FileNames[fileIdx];
-                    // Example: a folder "\...\IsolatedStore\a" plus "c:\x\f.txt" gives
-                    // "\...\IsolatedStore\a\f.txt", which becomes "a\f.txt". For the root node,
-                    // whose path lacks the trailing backslash, the combined path is
-                    // "\...\IsolatedStore\f.txt", and removing _rootDirPath.Length characters also
-                    // takes the first character of the file name.
-                    targetDeviceFilePath = Path.Combine(targetDeviceDirPath, Path.GetFileName(fileName)).Remove(0, _rootDirPath.Length);
-                    // An existing device file is deleted first, so the send writes onto a fresh
-                    // file.
-                    if (isoStore.FileExists(targetDeviceFilePath))
-                    {
-                        isoStore.DeleteFile(targetDeviceFilePath);
-                    }
-
-                    isoStore.SendFile(fileName, targetDeviceFilePath, true);
+                    RemoteIsolatedStorageFile isoStore = _device.GetApplication(_productID).GetIsolatedStore();
 
                     eventArgs = new WPFProgressBackgroundTaskEventArgs(
-                        0, opParam.FileNames.Length, fileIdx + 1, null);
+                        0, opParam.FileNames.Length, 0, ProgressDialogTaskAdditionalInfo.GetAdditionalInfo(
+                        WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.AddFilesIntoDevice.Title", null),
+                        WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.AddFilesIntoDevice.Adding", null))
+                        );
+                    btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 11, eventArgs);
+
+                    string fileName;
+                    string targetDeviceFilePath;
+                    // DirInfo.Path is an absolute device path. The store API expects paths relative to
+                    // _rootDirPath, hence the Remove below.
+                    string targetDeviceDirPath = opParam.DirInfo.Path.Replace(@"\\", @"\");
+
+                    for (int fileIdx = 0; fileIdx < opParam.FileNames.Length; fileIdx++)
+                    {
+                        if (progTaskParam.ProgressDialog.Canceled)
+                        {
+                            break;
+                        }
+
+                        fileName = opParam.FileNames[fileIdx];
+                        // Example: a folder "\...\IsolatedStore\a" plus "c:\x\f.txt" gives
+                        // "\...\IsolatedStore\a\f.txt", which becomes "a\f.txt". For the root node,
+                        // whose path lacks the trailing backslash, the combined path is
+                        // "\...\IsolatedStore\f.txt", and removing _rootDirPath.Length characters also
+                        // takes the first character of the file name.
+                        targetDeviceFilePath = Path.Combine(targetDeviceDirPath, Path.GetFileName(fileName)).Remove(0, _rootDirPath.Length);
+                        // An existing device file is deleted first, so the send writes onto a fresh
+                        // file.
+                        if (isoStore.FileExists(targetDeviceFilePath))
+                        {
+                            isoStore.DeleteFile(targetDeviceFilePath);
+                        }
+
+                        isoStore.SendFile(fileName, targetDeviceFilePath, true);
+
+                        eventArgs = new WPFProgressBackgroundTaskEventArgs(
+                            0, opParam.FileNames.Length, fileIdx + 1, null);
+                        btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 11, eventArgs);
+                    }
+
+                    eventArgs = new WPFProgressBackgroundTaskEventArgs(
+                        0, 0, 0, ProgressDialogTaskAdditionalInfo.GetAdditionalInfo(
+                        WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.AddFilesIntoDevice.Title", null),
+                        WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.AddFilesIntoDevice.Finalizing", null))
+                        );
                     btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 11, eventArgs);
                 }
-
-                eventArgs = new WPFProgressBackgroundTaskEventArgs(
-                    0, 0, 0, ProgressDialogTaskAdditionalInfo.GetAdditionalInfo(
-                    WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.AddFilesIntoDevice.Title", null),
-                    WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.AddFilesIntoDevice.Finalizing", null))
-                    );
-                btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 11, eventArgs);
-
-                DisconnectDevice(); 
+                finally
+                {
+                    // Disconnects even when a transfer throws.
+                    DisconnectDevice();
+                }
             }
         }
 
@@ -432,42 +444,48 @@ namespace XapDeploymentTool
 
             if (ConnectDevice())
             {
-                RemoteIsolatedStorageFile isoStore = _device.GetApplication(_productID).GetIsolatedStore();
-
-                eventArgs = new WPFProgressBackgroundTaskEventArgs(
-                    0, filesToBeRemoved.Length, 0, ProgressDialogTaskAdditionalInfo.GetAdditionalInfo(
-                    WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.RemoveFilesFromDevice.Title", null),
-                    WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.RemoveFilesFromDevice.Removing", null))
-                    );
-                btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 11, eventArgs);
-
-                DisplayItem_FileInfo fileItem;
-
-                for (int fileIdx = 0; fileIdx < filesToBeRemoved.Length; fileIdx++)
+                try
                 {
-                    if (progTaskParam.ProgressDialog.Canceled)
-                    {
-                        break;
-                    }
-
-                    fileItem = filesToBeRemoved[fileIdx];
-                    // Device paths are absolute in the tree, so the root prefix is cut to get a
-                    // store-relative path.
-                    isoStore.DeleteFile(fileItem.Path.Remove(0, _rootDirPath.Length));
+                    RemoteIsolatedStorageFile isoStore = _device.GetApplication(_productID).GetIsolatedStore();
 
                     eventArgs = new WPFProgressBackgroundTaskEventArgs(
-                        0, filesToBeRemoved.Length, fileIdx + 1, null);
+                        0, filesToBeRemoved.Length, 0, ProgressDialogTaskAdditionalInfo.GetAdditionalInfo(
+                        WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.RemoveFilesFromDevice.Title", null),
+                        WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.RemoveFilesFromDevice.Removing", null))
+                        );
+                    btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 11, eventArgs);
+
+                    DisplayItem_FileInfo fileItem;
+
+                    for (int fileIdx = 0; fileIdx < filesToBeRemoved.Length; fileIdx++)
+                    {
+                        if (progTaskParam.ProgressDialog.Canceled)
+                        {
+                            break;
+                        }
+
+                        fileItem = filesToBeRemoved[fileIdx];
+                        // Device paths are absolute in the tree, so the root prefix is cut to get a
+                        // store-relative path.
+                        isoStore.DeleteFile(fileItem.Path.Remove(0, _rootDirPath.Length));
+
+                        eventArgs = new WPFProgressBackgroundTaskEventArgs(
+                            0, filesToBeRemoved.Length, fileIdx + 1, null);
+                        btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 11, eventArgs);
+                    }
+
+                    eventArgs = new WPFProgressBackgroundTaskEventArgs(
+                        0, 0, 0, ProgressDialogTaskAdditionalInfo.GetAdditionalInfo(
+                        WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.RemoveFilesFromDevice.Title", null),
+                        WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.RemoveFilesFromDevice.Finalizing", null))
+                        );
                     btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 11, eventArgs);
                 }
-
-                eventArgs = new WPFProgressBackgroundTaskEventArgs(
-                    0, 0, 0, ProgressDialogTaskAdditionalInfo.GetAdditionalInfo(
-                    WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.RemoveFilesFromDevice.Title", null),
-                    WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.RemoveFilesFromDevice.Finalizing", null))
-                    );
-                btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 11, eventArgs);
-
-                DisconnectDevice();
+                finally
+                {
+                    // Disconnects even when a transfer throws.
+                    DisconnectDevice();
+                }
             }
         }
 
@@ -529,74 +547,80 @@ namespace XapDeploymentTool
 
             if (ConnectDevice())
             {
-                RemoteIsolatedStorageFile isoStore = _device.GetApplication(_productID).GetIsolatedStore();
-
-                eventArgs = new WPFProgressBackgroundTaskEventArgs(
-                    0, opParam.FileToBeExportedArray.Length, 0, ProgressDialogTaskAdditionalInfo.GetAdditionalInfo(
-                    WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.ExportFilesFromDevice.Title", null),
-                    WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.ExportFilesFromDevice.Exporting", null))
-                    );
-                btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 11, eventArgs);
-
-                DisplayItem_FileInfo fileItem;
-
-                for (int fileIdx = 0; fileIdx < opParam.FileToBeExportedArray.Length; fileIdx++)
+                try
                 {
-                    if (progTaskParam.ProgressDialog.Canceled)
-                    {
-                        break;
-                    }
-
-                    fileItem = opParam.FileToBeExportedArray[fileIdx];
-
-                    string targetFilePath;
-
-                    if (opParam.ReserveFolderStructure)
-                    {
-                        // Example: "\...\IsolatedStore\a\b.txt" becomes "a\b.txt", written to
-                        // TargetPath\a\b.txt. An empty remainder would make the index below throw.
-                        targetFilePath = fileItem.Path.Remove(0, _rootDirPath.Length);
-                        
-                        // A leading separator would make Path.Combine ignore TargetPath and return
-                        // a rooted path.
-                        if (targetFilePath[0] == '\\')
-                        {
-                            targetFilePath = targetFilePath.Remove(0, 1);
-                        }
-                        targetFilePath = Path.Combine(opParam.TargetPath, targetFilePath);
-
-                        if (!Directory.Exists(Path.GetDirectoryName(targetFilePath)))
-                        {
-                            Directory.CreateDirectory(Path.GetDirectoryName(targetFilePath));
-                        }
-                    }
-                    else
-                    {
-                        targetFilePath = Path.Combine(opParam.TargetPath, Path.GetFileName(fileItem.Path));
-                    }
-                    
-                    // A local file with the same name is deleted first, so the transfer never has
-                    // to overwrite.
-                    if (File.Exists(targetFilePath))
-                    {
-                        File.Delete(targetFilePath);
-                    }
-
-                    isoStore.ReceiveFile(fileItem.Path.Remove(0, _rootDirPath.Length), targetFilePath, true);
+                    RemoteIsolatedStorageFile isoStore = _device.GetApplication(_productID).GetIsolatedStore();
 
                     eventArgs = new WPFProgressBackgroundTaskEventArgs(
-                        0, opParam.FileToBeExportedArray.Length, fileIdx + 1, null);
+                        0, opParam.FileToBeExportedArray.Length, 0, ProgressDialogTaskAdditionalInfo.GetAdditionalInfo(
+                        WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.ExportFilesFromDevice.Title", null),
+                        WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.ExportFilesFromDevice.Exporting", null))
+                        );
+                    btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 11, eventArgs);
+
+                    DisplayItem_FileInfo fileItem;
+
+                    for (int fileIdx = 0; fileIdx < opParam.FileToBeExportedArray.Length; fileIdx++)
+                    {
+                        if (progTaskParam.ProgressDialog.Canceled)
+                        {
+                            break;
+                        }
+
+                        fileItem = opParam.FileToBeExportedArray[fileIdx];
+
+                        string targetFilePath;
+
+                        if (opParam.ReserveFolderStructure)
+                        {
+                            // Example: "\...\IsolatedStore\a\b.txt" becomes "a\b.txt", written to
+                            // TargetPath\a\b.txt. An empty remainder would make the index below throw.
+                            targetFilePath = fileItem.Path.Remove(0, _rootDirPath.Length);
+                        
+                            // A leading separator would make Path.Combine ignore TargetPath and return
+                            // a rooted path.
+                            if (targetFilePath[0] == '\\')
+                            {
+                                targetFilePath = targetFilePath.Remove(0, 1);
+                            }
+                            targetFilePath = Path.Combine(opParam.TargetPath, targetFilePath);
+
+                            if (!Directory.Exists(Path.GetDirectoryName(targetFilePath)))
+                            {
+                                Directory.CreateDirectory(Path.GetDirectoryName(targetFilePath));
+                            }
+                        }
+                        else
+                        {
+                            targetFilePath = Path.Combine(opParam.TargetPath, Path.GetFileName(fileItem.Path));
+                        }
+                    
+                        // A local file with the same name is deleted first, so the transfer never has
+                        // to overwrite.
+                        if (File.Exists(targetFilePath))
+                        {
+                            File.Delete(targetFilePath);
+                        }
+
+                        isoStore.ReceiveFile(fileItem.Path.Remove(0, _rootDirPath.Length), targetFilePath, true);
+
+                        eventArgs = new WPFProgressBackgroundTaskEventArgs(
+                            0, opParam.FileToBeExportedArray.Length, fileIdx + 1, null);
+                        btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 11, eventArgs);
+                    }
+
+                    eventArgs = new WPFProgressBackgroundTaskEventArgs(
+                        0, 0, 0, ProgressDialogTaskAdditionalInfo.GetAdditionalInfo(
+                        WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.ExportFilesFromDevice.Title", null),
+                        WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.ExportFilesFromDevice.Finalizing", null))
+                        );
                     btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 11, eventArgs);
                 }
-
-                eventArgs = new WPFProgressBackgroundTaskEventArgs(
-                    0, 0, 0, ProgressDialogTaskAdditionalInfo.GetAdditionalInfo(
-                    WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.ExportFilesFromDevice.Title", null),
-                    WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.ExportFilesFromDevice.Finalizing", null))
-                    );
-                btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 11, eventArgs);
-
-                DisconnectDevice();
+                finally
+                {
+                    // Disconnects even when a transfer throws.
+                    DisconnectDevice();
+                }
             }
         }
 
@@ -852,6 +876,7 @@ namespace XapDeploymentTool
                 }
                 else
                 {
+                    this.EnableControls(false);
                     AddFilesToDevice(validFileNames.ToArray(), this.DirectoryView.SelectedItem as DisplayItem_FileInfo);
                 }
 
@@ -922,23 +947,30 @@ namespace XapDeploymentTool
                 
                 if (ConnectDevice())
                 {
-                    string deviceDirPath = "";
+                    try
+                    {
+                        string deviceDirPath = "";
 
-                    // The root node's path is shorter than _rootDirPath, which has the trailing
-                    // backslash. So a longer path means a subfolder whose prefix can be cut.
-                    if (newFileInfo.Path.Length > _rootDirPath.Length)
-                    {
-                        deviceDirPath = Path.Combine(newFileInfo.Path.Remove(0,_rootDirPath.Length), inputDlg.Result.InputValue);
-                    }
-                    else
-                    {
-                        deviceDirPath = inputDlg.Result.InputValue;
-                    }
+                        // The root node's path is shorter than _rootDirPath, which has the trailing
+                        // backslash. So a longer path means a subfolder whose prefix can be cut.
+                        if (newFileInfo.Path.Length > _rootDirPath.Length)
+                        {
+                            deviceDirPath = Path.Combine(newFileInfo.Path.Remove(0,_rootDirPath.Length), inputDlg.Result.InputValue);
+                        }
+                        else
+                        {
+                            deviceDirPath = inputDlg.Result.InputValue;
+                        }
 
-                    RemoteIsolatedStorageFile isoStore = _device.GetApplication(_productID).GetIsolatedStore();
-                    if (!isoStore.DirectoryExists(deviceDirPath))
+                        RemoteIsolatedStorageFile isoStore = _device.GetApplication(_productID).GetIsolatedStore();
+                        if (!isoStore.DirectoryExists(deviceDirPath))
+                        {
+                            isoStore.CreateDirectory(deviceDirPath);
+                        }
+                    }
+                    finally
                     {
-                        isoStore.CreateDirectory(deviceDirPath);
+                        DisconnectDevice();
                     }
                 }
 
@@ -961,22 +993,29 @@ namespace XapDeploymentTool
 
             if (ConnectDevice())
             {
-                string deviceDirPath = "";
-
-                if (newFileInfo.Path.Length > _rootDirPath.Length)
+                try
                 {
-                    deviceDirPath = newFileInfo.Path.Remove(0, _rootDirPath.Length);
-                }
-                else
-                {
-                    return;
-                }
+                    string deviceDirPath = "";
 
-                RemoteIsolatedStorageFile isoStore = _device.GetApplication(_productID).GetIsolatedStore();
+                    if (newFileInfo.Path.Length > _rootDirPath.Length)
+                    {
+                        deviceDirPath = newFileInfo.Path.Remove(0, _rootDirPath.Length);
+                    }
+                    else
+                    {
+                        return;
+                    }
+
+                    RemoteIsolatedStorageFile isoStore = _device.GetApplication(_productID).GetIsolatedStore();
                 
-                if (isoStore.DirectoryExists(deviceDirPath))
+                    if (isoStore.DirectoryExists(deviceDirPath))
+                    {
+                        isoStore.DeleteDirectory(deviceDirPath);
+                    }
+                }
+                finally
                 {
-                    isoStore.DeleteDirectory(deviceDirPath);
+                    DisconnectDevice();
                 }
             }
 

@@ -11,8 +11,8 @@ namespace XapDeploymentTool
     public class ProgressDialogTask : WPFProgressBackgroundTask
     {
         /// <summary>
-        /// Assigned only by the Window constructor; a task built from the Dispatcher constructor
-        /// has no dialog here.
+        /// Shown by the Dispatcher constructor, owned by the main window unless the Window
+        /// constructor names another owner.
         /// </summary>
         private IProgressDialog _progressDialog = null;
 
@@ -31,6 +31,9 @@ namespace XapDeploymentTool
             this.ProgressInitializing += new EventHandler<WPFProgressBackgroundTaskEventArgs>(ProgressDialogTask_ProgressInitializing);
             this.ProgressFinalizing += new EventHandler<WPFProgressBackgroundTaskEventArgs>(ProgressDialogTask_ProgressFinalizing);
             this.ProgressStep += new EventHandler<WPFProgressBackgroundTaskEventArgs>(ProgressDialogTask_ProgressStep);
+            // ShowProgressDialog must be called on the main application thread, so build the task
+            // there.
+            _progressDialog = ProgressDialog.ShowProgressDialog(null, statusTitle, statusDescription, allowCancel);
         }
 
         /// <summary>
@@ -43,9 +46,9 @@ namespace XapDeploymentTool
         public ProgressDialogTask(Window wpfWnd, string statusTitle, string statusDescription, bool allowCancel)
             : this(wpfWnd.Dispatcher, statusTitle, statusDescription, allowCancel)
         {
-            // This runs after this(...) has subscribed the handlers. ShowProgressDialog must be
-            // called on the main application thread, so build the task there.
-            _progressDialog = ProgressDialog.ShowProgressDialog(wpfWnd, statusTitle, statusDescription, allowCancel);
+            // This runs after this(...) has subscribed the handlers and shown the dialog, which
+            // then belongs to the given window.
+            ((Window)_progressDialog).Owner = wpfWnd;
         }
 
         void ProgressDialogTask_ProgressStep(object sender, WPFProgressBackgroundTaskEventArgs e)
