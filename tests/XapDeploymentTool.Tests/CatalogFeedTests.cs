@@ -60,6 +60,20 @@ namespace XapDeploymentTool.Tests
         }
 
         [Fact]
+        public void SelfClosingListsAreEmptyAndStepPastThemselves()
+        {
+            XmlReader reader = ReaderOn("<categories/>");
+            Assert.Empty(Parse(() => XmlNodeCategory.GetCategories(reader)));
+            Assert.Equal("after", reader.LocalName);
+            reader = ReaderOn("<clientTypes/>");
+            Assert.Empty(Parse(() => XmlNodeClientType.GetClientTypes(reader)));
+            Assert.Equal("after", reader.LocalName);
+            reader = ReaderOn("<supportedLanguages/>");
+            Assert.Empty(Parse(() => XmlNodeSupportedLanguage.GetSupportedLanguages(reader)));
+            Assert.Equal("after", reader.LocalName);
+        }
+
+        [Fact]
         public void AFeedWithoutScreenshotsListsItsEntries()
         {
             var entry = new XmlNodeEntry();

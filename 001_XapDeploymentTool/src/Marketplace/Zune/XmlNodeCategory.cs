@@ -58,8 +58,10 @@ namespace XapDeploymentTool.Marketplace.Zune
 
                 // The Read in the loop header moves past each category end tag that GetCategory
                 // leaves the reader on. End of input leaves the loop and returns what was
-                // collected so far.
-                while (xmlReader.Read())//Next node
+                // collected so far. A self-closing list has no end tag: the reader only steps past
+                // it.
+                bool isEmptyElement = xmlReader.IsEmptyElement;
+                while (xmlReader.Read() && !isEmptyElement)//Next node
                 {
                     if ((string.Compare(xmlReader.NamespaceURI, "http://schemas.zune.net/catalog/apps/2008/02", true) == 0))
                     {

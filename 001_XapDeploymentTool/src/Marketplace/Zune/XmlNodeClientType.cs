@@ -35,13 +35,14 @@ namespace XapDeploymentTool.Marketplace.Zune
 				)
 			{
 				List<XmlNodeClientType> clientTypeList = new List<XmlNodeClientType>();
-				// Steps past the opening element before scanning its children.
+				// Steps past the opening element before scanning its children. A self-closing
+				// list has none and no end tag, so the reader only steps past it.
+				bool isEmptyElement = xmlReader.IsEmptyElement;
 				xmlReader.Read();
 
-				while (true)
+				while (!isEmptyElement && !xmlReader.EOF)
 				{
-					// Scans until the matching clientTypes end tag; a stream ending first leaves
-					// this loop spinning.
+					// Scans until the matching clientTypes end tag or the end of the input.
 					if (string.Compare(xmlReader.NamespaceURI, NamespaceUri, true) == 0)
 					{
 						if (string.Compare(xmlReader.LocalName, "clientType", true) == 0

@@ -35,12 +35,14 @@ namespace XapDeploymentTool.Marketplace.Zune
                 List<XmlNodeSupportedLanguage> supportedLanguages = new List<XmlNodeSupportedLanguage>();
 
 
+                // A self-closing list has no children and no end tag, so the reader only steps
+                // past it.
+                bool isEmptyElement = xmlReader.IsEmptyElement;
                 //Moving to next node
                 xmlReader.Read();
 
-                // Stops only at the matching end tag. If the input ends early, Read keeps
-                // returning false and this loop never exits.
-                while (true)
+                // Stops at the matching end tag, or at the end of the input.
+                while (!isEmptyElement && !xmlReader.EOF)
                 {
                     if (string.Compare(xmlReader.NamespaceURI, "http://schemas.zune.net/catalog/apps/2008/02", true) == 0)
                     {
