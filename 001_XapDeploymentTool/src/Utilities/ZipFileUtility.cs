@@ -48,7 +48,6 @@ namespace XapDeploymentTool.Utilities
                 {
                     stream.Write(buffer, 0, bufferCount);
                 }
-                stream.Write(buffer, 0, bufferCount);
             }
         }
 
@@ -125,7 +124,6 @@ namespace XapDeploymentTool.Utilities
                         {
                             fileStream.Write(buffer, 0, bufferCount);
                         }
-                        fileStream.Write(buffer, 0, bufferCount);
                     }
                 }
                 if (progressAction != null)
