@@ -76,7 +76,7 @@ namespace XapDeploymentTool
                 return;
             }
             //If language configuration is found in settings.xml overwrite system's setting
-            string displayLanguageId = settings.ObtainAppConfigurationItemAsString("DisplayLanguageId", null);
+            string displayLanguageId = settings.ObtainAppConfigurationItemAsString(ConfigKeyNames.DisplayLanguageID, null);
             if (!string.IsNullOrWhiteSpace(displayLanguageId))
             {
                 // An explicit DisplayLanguageId takes precedence over the system UI culture.

@@ -153,7 +153,7 @@ namespace XapDeploymentTool
                 WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.RefreshDeviceFileSystem.Title", null),
                 WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.RefreshDeviceFileSystem.Initializing", null))
                 );
-            btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 10, eventArgs);
+            btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, WPFProgressBackgroundTask.EventID_ProgressInitializing, eventArgs);
 
             if (ConnectDevice())
             {
@@ -178,7 +178,7 @@ namespace XapDeploymentTool
                         WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.RefreshDeviceFileSystem.Title", null),
                         WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.RefreshDeviceFileSystem.Refreshing", null))
                         );
-                    btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 10, eventArgs);
+                    btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, WPFProgressBackgroundTask.EventID_ProgressInitializing, eventArgs);
 
                     // A case-insensitive sort by full name puts each folder right before its contents.
                     // This lets currentDirEntry act as a hint for the entry that follows.
@@ -244,7 +244,7 @@ namespace XapDeploymentTool
                             // handler.
                             eventArgs = new WPFProgressBackgroundTaskEventArgs(
                                 0, allDeviceFiles.Count, fileIdx + 1, null);
-                            btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 11, eventArgs);
+                            btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, WPFProgressBackgroundTask.EventID_ProgressStep, eventArgs);
                         }
                     }
 
@@ -253,7 +253,7 @@ namespace XapDeploymentTool
                         WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.RefreshDeviceFileSystem.Title", null),
                         WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.RefreshDeviceFileSystem.Finalizing", null))
                         );
-                    btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 10, eventArgs);
+                    btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, WPFProgressBackgroundTask.EventID_ProgressInitializing, eventArgs);
 
                     ((ITaskResult)btParam.BackgroundTaskContext).Result = rootDirEntry;
                 }
@@ -328,7 +328,7 @@ namespace XapDeploymentTool
                 WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.AddFilesIntoDevice.Title", null),
                 WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.AddFilesIntoDevice.Initializing", null))
                 );
-            btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 10, eventArgs);
+            btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, WPFProgressBackgroundTask.EventID_ProgressInitializing, eventArgs);
 
             if (ConnectDevice())
             {
@@ -341,7 +341,7 @@ namespace XapDeploymentTool
                         WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.AddFilesIntoDevice.Title", null),
                         WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.AddFilesIntoDevice.Adding", null))
                         );
-                    btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 11, eventArgs);
+                    btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, WPFProgressBackgroundTask.EventID_ProgressStep, eventArgs);
 
                     string fileName;
                     string targetDeviceFilePath;
@@ -374,7 +374,7 @@ namespace XapDeploymentTool
 
                         eventArgs = new WPFProgressBackgroundTaskEventArgs(
                             0, opParam.FileNames.Length, fileIdx + 1, null);
-                        btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 11, eventArgs);
+                        btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, WPFProgressBackgroundTask.EventID_ProgressStep, eventArgs);
                     }
 
                     eventArgs = new WPFProgressBackgroundTaskEventArgs(
@@ -382,7 +382,7 @@ namespace XapDeploymentTool
                         WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.AddFilesIntoDevice.Title", null),
                         WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.AddFilesIntoDevice.Finalizing", null))
                         );
-                    btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 11, eventArgs);
+                    btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, WPFProgressBackgroundTask.EventID_ProgressStep, eventArgs);
                 }
                 finally
                 {
@@ -440,7 +440,7 @@ namespace XapDeploymentTool
                 WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.RemoveFilesFromDevice.Title", null),
                 WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.RemoveFilesFromDevice.Initializing", null))
                 );
-            btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 10, eventArgs);
+            btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, WPFProgressBackgroundTask.EventID_ProgressInitializing, eventArgs);
 
             if (ConnectDevice())
             {
@@ -453,7 +453,7 @@ namespace XapDeploymentTool
                         WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.RemoveFilesFromDevice.Title", null),
                         WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.RemoveFilesFromDevice.Removing", null))
                         );
-                    btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 11, eventArgs);
+                    btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, WPFProgressBackgroundTask.EventID_ProgressStep, eventArgs);
 
                     DisplayItem_FileInfo fileItem;
 
@@ -471,7 +471,7 @@ namespace XapDeploymentTool
 
                         eventArgs = new WPFProgressBackgroundTaskEventArgs(
                             0, filesToBeRemoved.Length, fileIdx + 1, null);
-                        btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 11, eventArgs);
+                        btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, WPFProgressBackgroundTask.EventID_ProgressStep, eventArgs);
                     }
 
                     eventArgs = new WPFProgressBackgroundTaskEventArgs(
@@ -479,7 +479,7 @@ namespace XapDeploymentTool
                         WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.RemoveFilesFromDevice.Title", null),
                         WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.RemoveFilesFromDevice.Finalizing", null))
                         );
-                    btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 11, eventArgs);
+                    btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, WPFProgressBackgroundTask.EventID_ProgressStep, eventArgs);
                 }
                 finally
                 {
@@ -543,7 +543,7 @@ namespace XapDeploymentTool
                 WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.ExportFilesFromDevice.Title", null),
                 WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.ExportFilesFromDevice.Initializing", null))
                 );
-            btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 10, eventArgs);
+            btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, WPFProgressBackgroundTask.EventID_ProgressInitializing, eventArgs);
 
             if (ConnectDevice())
             {
@@ -556,7 +556,7 @@ namespace XapDeploymentTool
                         WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.ExportFilesFromDevice.Title", null),
                         WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.ExportFilesFromDevice.Exporting", null))
                         );
-                    btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 11, eventArgs);
+                    btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, WPFProgressBackgroundTask.EventID_ProgressStep, eventArgs);
 
                     DisplayItem_FileInfo fileItem;
 
@@ -606,7 +606,7 @@ namespace XapDeploymentTool
 
                         eventArgs = new WPFProgressBackgroundTaskEventArgs(
                             0, opParam.FileToBeExportedArray.Length, fileIdx + 1, null);
-                        btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 11, eventArgs);
+                        btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, WPFProgressBackgroundTask.EventID_ProgressStep, eventArgs);
                     }
 
                     eventArgs = new WPFProgressBackgroundTaskEventArgs(
@@ -614,7 +614,7 @@ namespace XapDeploymentTool
                         WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.ExportFilesFromDevice.Title", null),
                         WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.ExportFilesFromDevice.Finalizing", null))
                         );
-                    btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, 11, eventArgs);
+                    btParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(btParam, WPFProgressBackgroundTask.EventID_ProgressStep, eventArgs);
                 }
                 finally
                 {
@@ -648,7 +648,7 @@ namespace XapDeploymentTool
         {
             get
             {
-                if ((Object)_localizationMgr != LocalizationManager.CurrentLocalization)
+                if (_localizationMgr != LocalizationManager.CurrentLocalization)
                 {
                     _localizationMgr = LocalizationManager.CurrentLocalization;
                 }

@@ -86,7 +86,7 @@ namespace XapDeploymentTool.Utilities
                     return new MsgBoxInfo(
                         localizationMgr.GetLocalizedString("MsgBox.UnlockScreenRequired.Text"),
                         localizationMgr.GetLocalizedString("MsgBox.UnlockScreenRequired.Caption"),
-                        0, /*System.Windows.MessageBoxButton.OK*/
+                        (int)System.Windows.MessageBoxButton.OK,
                         (int)System.Windows.MessageBoxImage.Information);
                 }
                 else if (((SmartDeviceException)ex).ErrorCode == unchecked((int)0x89731811))
@@ -94,7 +94,7 @@ namespace XapDeploymentTool.Utilities
                     return new MsgBoxInfo(
                         localizationMgr.GetLocalizedString("MsgBox.ZuneNotLaunched.Text"),
                         localizationMgr.GetLocalizedString("MsgBox.ZuneNotLaunched.Caption"),
-                        0, /*System.Windows.MessageBoxButton.OK*/
+                        (int)System.Windows.MessageBoxButton.OK,
                         (int)System.Windows.MessageBoxImage.Information);
                 }
                 else if (((SmartDeviceException)ex).ErrorCode == unchecked((int)0x8103010B))
@@ -102,7 +102,7 @@ namespace XapDeploymentTool.Utilities
                     return new MsgBoxInfo(
                        localizationMgr.GetLocalizedString("MsgBox.XapSignatureFailed.Text"),
                        localizationMgr.GetLocalizedString("MsgBox.XapSignatureFailed.Caption"),
-                       0, /*System.Windows.MessageBoxButton.OK*/
+                       (int)System.Windows.MessageBoxButton.OK,
                        (int)System.Windows.MessageBoxImage.Error);
                 }
                 else if (((SmartDeviceException)ex).ErrorCode == unchecked((int)0x89731812))
@@ -110,7 +110,7 @@ namespace XapDeploymentTool.Utilities
                     return new MsgBoxInfo(
                        localizationMgr.GetLocalizedString("MsgBox.DeviceIsNotConnected.Text"),
                        localizationMgr.GetLocalizedString("MsgBox.DeviceIsNotConnected.Caption"),
-                       0, /*System.Windows.MessageBoxButton.OK*/
+                       (int)System.Windows.MessageBoxButton.OK,
                        (int)System.Windows.MessageBoxImage.Error);
                 }
                 else
@@ -119,7 +119,7 @@ namespace XapDeploymentTool.Utilities
                     return new MsgBoxInfo(
                         localizationMgr.GetFormatedLocalizedString("MsgBox.GeneralFailure.Text", ex.Message),
                         localizationMgr.GetLocalizedString("MsgBox.GeneralFailure.Caption"),
-                        4, /*System.Windows.MessageBoxButton.YesNo*/
+                        (int)System.Windows.MessageBoxButton.YesNo,
                         (int)System.Windows.MessageBoxImage.Error,
                         localizationMgr.GetLocalizedString("MsgBox.GeneralFailure.URL")
                         );
@@ -130,7 +130,7 @@ namespace XapDeploymentTool.Utilities
                 return new MsgBoxInfo(
                         localizationMgr.GetFormatedLocalizedString("MsgBox.InvalidXapFile.Text", Path.GetFileName(ex.Data["XapFileName"].ToString())),
                         localizationMgr.GetLocalizedString("MsgBox.InvalidXapFile.Caption"),
-                        0, /*System.Windows.MessageBoxButton.OK,*/
+                        (int)System.Windows.MessageBoxButton.OK,
                         (int)System.Windows.MessageBoxImage.Error
                         );
             }
@@ -139,7 +139,7 @@ namespace XapDeploymentTool.Utilities
                 return new MsgBoxInfo(
                           localizationMgr.GetFormatedLocalizedString("MsgBox.InvalidXapFile.Text", Path.GetFileName(ex.Data["XapFileName"].ToString())),
                           localizationMgr.GetLocalizedString("MsgBox.InvalidXapFile.Caption"),
-                          0, /*System.Windows.MessageBoxButton.OK,*/
+                          (int)System.Windows.MessageBoxButton.OK,
                           (int)System.Windows.MessageBoxImage.Error
                           );
             }
@@ -148,7 +148,7 @@ namespace XapDeploymentTool.Utilities
                 return new MsgBoxInfo(
                        localizationMgr.GetFormatedLocalizedString("MsgBox.GeneralFailure.Text", ex.Message),
                        localizationMgr.GetLocalizedString("MsgBox.GeneralFailure.Caption"),
-                       4, /*System.Windows.MessageBoxButton.YesNo*/
+                       (int)System.Windows.MessageBoxButton.YesNo,
                        (int)System.Windows.MessageBoxImage.Error,
                        localizationMgr.GetLocalizedString("MsgBox.GeneralFailure.URL")
                        );

@@ -110,7 +110,7 @@ namespace XapDeploymentTool.WindowsPhoneUtilities
                 URLDownloader downloader = null;
                 // With no configuration, marketplace download is enabled. With a configuration,
                 // the item defaults to false.
-                if (appConfig == null || appConfig.ObtainAppConfigurationItemAsBool("AutoDownloadFromQualifiedMarketplace", false))
+                if (appConfig == null || appConfig.ObtainAppConfigurationItemAsBool(ConfigKeyNames.AutoDownloadFromQualifiedMarketplace, false))
                 {
                     zune = new ZuneMarketplaceAppQuery();
                     downloader = new URLDownloader();
@@ -401,7 +401,7 @@ namespace XapDeploymentTool.WindowsPhoneUtilities
                                 // record is skipped. With a configuration, they are rethrown
                                 // unless AppRecoveryContinueWhenExceptionHappened is true. The
                                 // same rule repeats in each catch below.
-                                if (appConfig != null && !appConfig.ObtainAppConfigurationItemAsBool("AppRecoveryContinueWhenExceptionHappened", false))
+                                if (appConfig != null && !appConfig.ObtainAppConfigurationItemAsBool(ConfigKeyNames.AppRecoveryContinueWhenExceptionHappened, false))
                                 {
                                     throw;
                                 }
@@ -432,7 +432,7 @@ namespace XapDeploymentTool.WindowsPhoneUtilities
                                     }
                                     catch
                                     {
-                                        if (appConfig != null && !appConfig.ObtainAppConfigurationItemAsBool("AppRecoveryContinueWhenExceptionHappened", false))
+                                        if (appConfig != null && !appConfig.ObtainAppConfigurationItemAsBool(ConfigKeyNames.AppRecoveryContinueWhenExceptionHappened, false))
                                         {
                                             throw;
                                         }
@@ -446,7 +446,7 @@ namespace XapDeploymentTool.WindowsPhoneUtilities
                                         continue;
                                     }
                                 }
-                                else if (appConfig != null && appConfig.ObtainAppConfigurationItemAsBool("AutoDownloadFromQualifiedMarketplace", false))
+                                else if (appConfig != null && appConfig.ObtainAppConfigurationItemAsBool(ConfigKeyNames.AutoDownloadFromQualifiedMarketplace, false))
                                 {
                                     try
                                     {
@@ -463,7 +463,7 @@ namespace XapDeploymentTool.WindowsPhoneUtilities
                                             }
                                             catch
                                             {
-                                                if (appConfig != null && !appConfig.ObtainAppConfigurationItemAsBool("AppRecoveryContinueWhenExceptionHappened", false))
+                                                if (appConfig != null && !appConfig.ObtainAppConfigurationItemAsBool(ConfigKeyNames.AppRecoveryContinueWhenExceptionHappened, false))
                                                 {
                                                     throw;
                                                 }
@@ -477,7 +477,7 @@ namespace XapDeploymentTool.WindowsPhoneUtilities
                                     }
                                     catch
                                     {
-                                        if (appConfig != null && !appConfig.ObtainAppConfigurationItemAsBool("AppRecoveryContinueWhenExceptionHappened", false))
+                                        if (appConfig != null && !appConfig.ObtainAppConfigurationItemAsBool(ConfigKeyNames.AppRecoveryContinueWhenExceptionHappened, false))
                                         {
                                             throw;
                                         }
@@ -805,7 +805,7 @@ namespace XapDeploymentTool.WindowsPhoneUtilities
                         // With no configuration, WPConnect is run to bring up the hardware link
                         // before retrying. With a configuration, ConnectWithZuneNotRunning must be
                         // true, otherwise the first error is returned.
-                        if (appConfig == null || appConfig.ObtainAppConfigurationItemAsBool("ConnectWithZuneNotRunning", false))
+                        if (appConfig == null || appConfig.ObtainAppConfigurationItemAsBool(ConfigKeyNames.ConnectWithZuneNotRunning, false))
                         {
                             RunWPConnect(true);
                         }
@@ -1180,7 +1180,7 @@ namespace XapDeploymentTool.WindowsPhoneUtilities
         {
             // With no configuration, the info file is written. With one, WriteXapFileInfoIntoPhone
             // must be true.
-            if (appConfig != null && !appConfig.ObtainAppConfigurationItemAsBool("WriteXapFileInfoIntoPhone", false))
+            if (appConfig != null && !appConfig.ObtainAppConfigurationItemAsBool(ConfigKeyNames.WriteXapFileInfoIntoPhone, false))
             {
                 return;
             }
@@ -1212,7 +1212,7 @@ namespace XapDeploymentTool.WindowsPhoneUtilities
         {
             // With no configuration, the info is read. With one, ReadXapFileInfoFromPhone must be
             // true. A null return makes the installer update without a version check.
-            if (appConfig != null && !appConfig.ObtainAppConfigurationItemAsBool("ReadXapFileInfoFromPhone", false))
+            if (appConfig != null && !appConfig.ObtainAppConfigurationItemAsBool(ConfigKeyNames.ReadXapFileInfoFromPhone, false))
             {
                 return null;
             }
@@ -1257,7 +1257,7 @@ namespace XapDeploymentTool.WindowsPhoneUtilities
                     // OnlyInstallHigherVersion defaults to true. Only a configuration that sets it
                     // false forces uninstall and a fresh install. A null configuration keeps the
                     // version-aware path.
-                    if (appConfig != null && !appConfig.ObtainAppConfigurationItemAsBool("OnlyInstallHigherVersion", true))
+                    if (appConfig != null && !appConfig.ObtainAppConfigurationItemAsBool(ConfigKeyNames.OnlyInstallHigherVersion, true))
                     {
                         if (device.IsApplicationInstalled(xapFile.AppGuid))
                         {
@@ -1561,7 +1561,7 @@ namespace XapDeploymentTool.WindowsPhoneUtilities
             // picks the device, and its failures are swallowed.
             if (device == null || !device.IsEmulator())
             {
-                if (appConfig==null || appConfig.ObtainAppConfigurationItemAsBool("QueryDetailedDeviceInfo", false))
+                if (appConfig==null || appConfig.ObtainAppConfigurationItemAsBool(ConfigKeyNames.QueryDetailedDeviceInfo, false))
                 {
                     try
                     {
