@@ -24,7 +24,7 @@ namespace XapDeploymentTool.WMDeviceUtility {
 
         #endregion
 
-        #region Apllication Exit Code
+        #region Application Exit Code
         /// <summary>
         /// These exit codes are read by the calling application. Negative values are argument
         /// problems found before any device work; values above 100 are failures of the matching
@@ -102,8 +102,8 @@ namespace XapDeploymentTool.WMDeviceUtility {
                         configurationSubDirName
                     );
                     // Check First Run
-                    var appConfiguratoin = AppConfigurationManager.Instance.ObtainAppConfig("WMDeviceUtility.config");
-                    if (appConfiguratoin != null) {
+                    var appConfiguration = AppConfigurationManager.Instance.ObtainAppConfig("WMDeviceUtility.config");
+                    if (appConfiguration != null) {
                         // The stored value is cast straight to the flags enum, so 1 suppresses the
                         // info query error box; a missing or non-numeric value throws and falls
                         // back to All in the catch.
@@ -119,7 +119,7 @@ namespace XapDeploymentTool.WMDeviceUtility {
                 MsgBoxWarningLevel = WarningLevel.All;
             }
             #endregion
-            #region Apllication Run
+            #region Application Run
             // Visual styles must be set before the first window is created, which is why this
             // comes before any command runs.
             Application.EnableVisualStyles();
@@ -167,24 +167,24 @@ namespace XapDeploymentTool.WMDeviceUtility {
                         }
                         break;
                 }
-            } catch (Exception genearlEx) {
+            } catch (Exception generalEx) {
                 // Unauthorized access and no-device failures get localized messages; the exit code
                 // already set by the command is left unchanged. Listing sets none before it throws.
                 if (arguments.Command == Arguments.MainCommand.ListDevices)
                     Environment.ExitCode = ExitCode_ListDevicesGeneralException;
-                if (genearlEx is UnauthorizedAccessException) {
+                if (generalEx is UnauthorizedAccessException) {
                     MessageBox.Show(
                         LocalizationManager.CurrentLocalization.GetLocalizedString("WMDeviceUtility.MsgBox.UnauthorizedAccessException.Text", null),
                         LocalizationManager.CurrentLocalization.GetLocalizedString("WMDeviceUtility.MsgBox.UnauthorizedAccessException.Caption", null),
                         MessageBoxButtons.OK, MessageBoxIcon.Error);
-                } else if (genearlEx is WMDeviceService.NoDeviceConnectedException) {
+                } else if (generalEx is WMDeviceService.NoDeviceConnectedException) {
                     MessageBox.Show(
                         LocalizationManager.CurrentLocalization.GetLocalizedString("WMDeviceUtility.MsgBox.NoDeviceConnectedException.Text", null),
                         LocalizationManager.CurrentLocalization.GetLocalizedString("WMDeviceUtility.MsgBox.NoDeviceConnectedException.Caption", null),
                         MessageBoxButtons.OK, MessageBoxIcon.Error);
                 } else
                     // Show exception by default
-                    ExceptionProcessing.WinForms_ShowExceptionMsgBox(genearlEx);
+                    ExceptionProcessing.WinForms_ShowExceptionMsgBox(generalEx);
             }
             #endregion
         }
@@ -245,7 +245,7 @@ namespace XapDeploymentTool.WMDeviceUtility {
         #region PhoneBackup
         /// <summary>
         /// Runs on the background task. Each progress report is translated to localized text and
-        /// passed to the form's Executing handler with millisecondsTimeout 0.
+        /// passed to the form's Executing handler with event ID 0.
         /// </summary>
         private static void PhoneBackup_Execute(object parameter) {
             var btpParam = parameter as BackgroundTaskParameter<ProgressDialogBlockingTaskEventArgs>;
@@ -258,8 +258,8 @@ namespace XapDeploymentTool.WMDeviceUtility {
                     string pTitle, pDescription;
                     GetLocalizedProgressInfo(progressInfo, out pTitle, out pDescription);
                     btpParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(
-                        sender: btpParam,
-                        millisecondsTimeout: 0,
+                        backgroundTaskParam: btpParam,
+                        eventID: 0,
                         eventArgs: new ProgressDialogBlockingTaskEventArgs(
                                 value: progressInfo.Value,
                                 max: progressInfo.Max,
@@ -337,8 +337,8 @@ namespace XapDeploymentTool.WMDeviceUtility {
                      string pTitle, pDescription;
                      GetLocalizedProgressInfo(progressInfo, out pTitle, out pDescription);
                      btpParam.BackgroundTaskContext.CallBackgroundTaskExecutingEventHandlers(
-                         sender: btpParam,
-                         millisecondsTimeout: 0,
+                         backgroundTaskParam: btpParam,
+                         eventID: 0,
                          eventArgs: new ProgressDialogBlockingTaskEventArgs(
                                  value: progressInfo.Value,
                                  max: progressInfo.Max,

@@ -12,9 +12,9 @@ namespace XapDeploymentTool.BackgroundTasks
         }
 
         /// <summary>
-        /// Raises the task's Executing events; millisecondsTimeout is passed on to the handlers as
-        /// the event id (BackgroundTaskEventArgs.EventID).
+        /// Raises the task's Executing events; eventID is passed on to the handlers as
+        /// BackgroundTaskEventArgs.EventID.
         /// </summary>
-        void CallBackgroundTaskExecutingEventHandlers(BackgroundTaskParameter<TEventArgs> sender, uint millisecondsTimeout, TEventArgs eventArgs);
+        void CallBackgroundTaskExecutingEventHandlers(BackgroundTaskParameter<TEventArgs> backgroundTaskParam, uint eventID, TEventArgs eventArgs);
     }
 }
