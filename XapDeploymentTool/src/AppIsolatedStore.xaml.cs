@@ -123,12 +123,12 @@ namespace XapDeploymentTool
                 // Intermediate folders that have no entry of their own in the device listing are
                 // created here. If the listing later reaches that folder, the times and attributes
                 // are filled in on this node.
-                DisplayItem_FileInfo dirChild2 = new DisplayItem_FileInfo(dirEntry);
-                dirChild2.Path = dirPath;
-                dirChild2.Name = Path.GetFileName(dirPath);
-                dirChild2.IsDirectory = true;
-                dirEntry.FolderChildren.Add(dirChild2);
-                return ObtainRightParentDir(remoteFileInfo, dirChild2, rootDirEntry);
+                DisplayItem_FileInfo intermediateDirEntry = new DisplayItem_FileInfo(dirEntry);
+                intermediateDirEntry.Path = dirPath;
+                intermediateDirEntry.Name = Path.GetFileName(dirPath);
+                intermediateDirEntry.IsDirectory = true;
+                dirEntry.FolderChildren.Add(intermediateDirEntry);
+                return ObtainRightParentDir(remoteFileInfo, intermediateDirEntry, rootDirEntry);
             }
             else
             {
@@ -404,7 +404,7 @@ namespace XapDeploymentTool
             _currentProgressTask.Execute(new AddFilesIntoDeviceParameter { FileNames = fileNames, DirInfo = dirInfo });
         }
 
-        private void RemoveFilesIntoDeviceCompleted(object sender, BackgroundTaskEventArgs<WPFProgressBackgroundTaskEventArgs> e)
+        private void RemoveFilesFromDeviceCompleted(object sender, BackgroundTaskEventArgs<WPFProgressBackgroundTaskEventArgs> e)
         {
             ProgressDialogTask progTask = _currentProgressTask;
 
@@ -495,7 +495,7 @@ namespace XapDeploymentTool
                 this, WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.RemoveFilesFromDevice.Title", null), null, true);
             _currentProgressTask.GenericCompleted +=
                             new EventHandler<BackgroundTaskEventArgs<WPFProgressBackgroundTaskEventArgs>>(
-                                RemoveFilesIntoDeviceCompleted);
+                                RemoveFilesFromDeviceCompleted);
 
             _currentProgressTask.TaskHandler = RemoveFilesFromDeviceExecute;
             _currentProgressTask.Execute(filesToBeRemoved);
@@ -504,7 +504,7 @@ namespace XapDeploymentTool
         /// <summary>
         /// Export changes nothing on the device, so no refresh follows. Only errors are reported.
         /// </summary>
-        private void ExportFilesIntoDeviceCompleted(object sender, BackgroundTaskEventArgs<WPFProgressBackgroundTaskEventArgs> e)
+        private void ExportFilesFromDeviceCompleted(object sender, BackgroundTaskEventArgs<WPFProgressBackgroundTaskEventArgs> e)
         {
             ProgressDialogTask progTask = _currentProgressTask;
 
@@ -529,7 +529,7 @@ namespace XapDeploymentTool
             /// When true, files keep their subfolder path under TargetPath. Otherwise every file
             /// goes straight into TargetPath, and files with the same name overwrite each other.
             /// </summary>
-            public bool ReserveFolderStructure;
+            public bool PreserveFolderStructure;
         }
 
         private void ExportFilesFromDeviceExecute(object param)
@@ -571,7 +571,7 @@ namespace XapDeploymentTool
 
                         string targetFilePath;
 
-                        if (opParam.ReserveFolderStructure)
+                        if (opParam.PreserveFolderStructure)
                         {
                             // Example: "\...\IsolatedStore\a\b.txt" becomes "a\b.txt", written to
                             // TargetPath\a\b.txt. An empty remainder would make the index below throw.
@@ -624,19 +624,19 @@ namespace XapDeploymentTool
             }
         }
 
-        private void ExportFilesFromDevice(DisplayItem_FileInfo[] filesToBeExported, string targetPath, bool ReserveFolderStructure = false)
+        private void ExportFilesFromDevice(DisplayItem_FileInfo[] filesToBeExported, string targetPath, bool preserveFolderStructure = false)
         {
             _currentProgressTask = new ProgressDialogTask(
                 this, WPFUILocalization.GetLocalizedString(this.LocalizationMgr, this, "Progress.ExportFilesFromDevice.Title", null), null, true);
             _currentProgressTask.GenericCompleted +=
                             new EventHandler<BackgroundTaskEventArgs<WPFProgressBackgroundTaskEventArgs>>(
-                                ExportFilesIntoDeviceCompleted);
+                                ExportFilesFromDeviceCompleted);
 
             _currentProgressTask.TaskHandler = ExportFilesFromDeviceExecute;
             _currentProgressTask.Execute(new ExportFilesParameter {
                 FileToBeExportedArray = filesToBeExported, 
                 TargetPath = targetPath,
-                ReserveFolderStructure = ReserveFolderStructure
+                PreserveFolderStructure = preserveFolderStructure
             });
         }
 
@@ -680,7 +680,7 @@ namespace XapDeploymentTool
 
         #endregion Private Members
 
-        #region Contructors
+        #region Constructors
 
         /// <summary>
         /// Only the public constructor may be used; this one only loads the XAML and localizes the
@@ -709,7 +709,7 @@ namespace XapDeploymentTool
                 "Header", MenuItem_ExportAll.Header.ToString());
         }
 
-        #endregion Contructors
+        #endregion Constructors
         #region Public Constructors
 
         /// <summary>
@@ -943,7 +943,7 @@ namespace XapDeploymentTool
 
             if (inputDlg.ShowDialog() == true)
             {
-                DisplayItem_FileInfo newFileInfo = (DisplayItem_FileInfo)this.DirectoryView.SelectedItem;
+                DisplayItem_FileInfo selectedDirInfo = (DisplayItem_FileInfo)this.DirectoryView.SelectedItem;
                 
                 if (ConnectDevice())
                 {
@@ -953,9 +953,9 @@ namespace XapDeploymentTool
 
                         // The root node's path is shorter than _rootDirPath, which has the trailing
                         // backslash. So a longer path means a subfolder whose prefix can be cut.
-                        if (newFileInfo.Path.Length > _rootDirPath.Length)
+                        if (selectedDirInfo.Path.Length > _rootDirPath.Length)
                         {
-                            deviceDirPath = Path.Combine(newFileInfo.Path.Remove(0,_rootDirPath.Length), inputDlg.Result.InputValue);
+                            deviceDirPath = Path.Combine(selectedDirInfo.Path.Remove(0,_rootDirPath.Length), inputDlg.Result.InputValue);
                         }
                         else
                         {
@@ -989,7 +989,7 @@ namespace XapDeploymentTool
                 return;
             }
 
-            DisplayItem_FileInfo newFileInfo = (DisplayItem_FileInfo)this.DirectoryView.SelectedItem;
+            DisplayItem_FileInfo selectedDirInfo = (DisplayItem_FileInfo)this.DirectoryView.SelectedItem;
 
             if (ConnectDevice())
             {
@@ -997,9 +997,9 @@ namespace XapDeploymentTool
                 {
                     string deviceDirPath = "";
 
-                    if (newFileInfo.Path.Length > _rootDirPath.Length)
+                    if (selectedDirInfo.Path.Length > _rootDirPath.Length)
                     {
-                        deviceDirPath = newFileInfo.Path.Remove(0, _rootDirPath.Length);
+                        deviceDirPath = selectedDirInfo.Path.Remove(0, _rootDirPath.Length);
                     }
                     else
                     {
