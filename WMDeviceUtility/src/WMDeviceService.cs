@@ -1,5 +1,4 @@
 using Microsoft.WindowsMobile.DeviceUpdate;
-using Zallano.Foundations.Common.Objects;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -567,7 +566,7 @@ namespace XapDeploymentTool.WMDeviceUtility
                 {
                     IDeviceInfo deviceInfo = device.DeviceInfo;
                     FillWithDeviceInfo(deviceInfoDetails, deviceInfo);
-                    ((XmlSerializableObject)deviceInfoDetails).SaveToFile(filePath);
+                    deviceInfoDetails.SaveToFile(filePath);
                 }
                 finally
                 {
@@ -589,13 +588,13 @@ namespace XapDeploymentTool.WMDeviceUtility
             KillZuneProcess();
             IDeviceManager deviceManager = DeviceManager.Instance;
             IDeviceInfo[] deviceInfos = deviceManager.GetConnectedDeviceInfo();
-            WindowsPhoneUtilities.DeviceInfoDetails[] deviceInfoDetailss = new WindowsPhoneUtilities.DeviceInfoDetails[deviceInfos.Length];
+            WindowsPhoneUtilities.DeviceInfoDetails[] deviceInfoDetailsArray = new WindowsPhoneUtilities.DeviceInfoDetails[deviceInfos.Length];
             for (int i = 0; i < deviceInfos.Length; i++)
             {
-                deviceInfoDetailss[i] = new WindowsPhoneUtilities.DeviceInfoDetails();
-                FillWithDeviceInfo(deviceInfoDetailss[i], deviceInfos[i]);
+                deviceInfoDetailsArray[i] = new WindowsPhoneUtilities.DeviceInfoDetails();
+                FillWithDeviceInfo(deviceInfoDetailsArray[i], deviceInfos[i]);
             }
-            return deviceInfoDetailss;
+            return deviceInfoDetailsArray;
         }
     }
 }

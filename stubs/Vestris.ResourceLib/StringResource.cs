@@ -24,13 +24,6 @@ namespace Vestris.ResourceLib
     }
 
     /// <summary>
-    /// The strings of a string-table resource; StringResource reads them by block.
-    /// </summary>
-    public class StringTable
-    {
-    }
-
-    /// <summary>
     /// One string-table block (RT_STRING): the 16 strings whose ids share id / 16.
     /// </summary>
     public class StringResource

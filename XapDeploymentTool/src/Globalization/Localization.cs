@@ -114,17 +114,17 @@ namespace XapDeploymentTool.Globalization
 		/// <summary>
 		/// Duplicate names, ignoring case, are rejected.
 		/// </summary>
-		public void Add(LocalizedString localizatedStringItem)
+		public void Add(LocalizedString localizedStringItem)
 		{
-			if (ContainsLocalizedString(localizatedStringItem.Name))
-				throw new ArgumentException(string.Format("Localized string \"{0}\" exists already.", localizatedStringItem.Name));
-			_localizedStringList.Add(localizatedStringItem);
+			if (ContainsLocalizedString(localizedStringItem.Name))
+				throw new ArgumentException(string.Format("Localized string \"{0}\" exists already.", localizedStringItem.Name));
+			_localizedStringList.Add(localizedStringItem);
 		}
 
 
-		public void Remove(LocalizedString localizatedStringItem)
+		public void Remove(LocalizedString localizedStringItem)
 		{
-			RemoveLocalizedString(localizatedStringItem.Name);
+			RemoveLocalizedString(localizedStringItem.Name);
 		}
 
 		public void AddLocalizedString(string name, string value)

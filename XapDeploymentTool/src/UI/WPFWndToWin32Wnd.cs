@@ -13,8 +13,7 @@ namespace XapDeploymentTool.UI
         public static IWin32Window GetIWin32Window(this System.Windows.Media.Visual visual)
         {
             var source = System.Windows.PresentationSource.FromVisual(visual) as System.Windows.Interop.HwndSource;
-            IWin32Window win = new OldWindow(source.Handle);
-            return win;
+            return new OldWindow(source.Handle);
         }
 
         /// <summary>  

@@ -17,18 +17,18 @@ namespace XapDeploymentTool.Utilities
 		/// </summary>
 		private class Comparer : IComparer<AppConfigurationItem>
 		{
-			private Comparison<AppConfigurationItem> _comparsion;
+			private Comparison<AppConfigurationItem> _comparison;
 
 			public Comparer(Comparison<AppConfigurationItem> comparison)
 			{
 				// A null delegate would only fail later inside Compare, so it is rejected here.
 				if (comparison == null) throw new ArgumentNullException("comparison");
-				_comparsion = comparison;
+				_comparison = comparison;
 			}
 
 			public int Compare(AppConfigurationItem x, AppConfigurationItem y)
 			{
-				return _comparsion(x, y);
+				return _comparison(x, y);
 			}
 		}
 

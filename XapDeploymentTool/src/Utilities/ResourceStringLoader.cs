@@ -25,7 +25,6 @@ namespace XapDeploymentTool.Utilities
 		/// </summary>
 		private string GetMUIFileAddress()
 		{
-			StringTable st = new StringTable();
 			string address = Path.GetDirectoryName(_dllFileName) + @"\" + Thread.CurrentThread.CurrentCulture.Name + @"\" + Path.GetFileName(_dllFileName) + ".mui";			
 			if (File.Exists(address))
 			{

@@ -32,12 +32,9 @@ namespace XapDeploymentTool.Utilities
         {
             public readonly string UpgradeWebPageURL;
 
-            /// <summary>
-            /// The parameter holds the page URL despite its name.
-            /// </summary>
-            public GetUpgradeWebPageURLEventArgs(string versionStr)
+            public GetUpgradeWebPageURLEventArgs(string upgradeWebPageURL)
             {
-                UpgradeWebPageURL = versionStr;
+                UpgradeWebPageURL = upgradeWebPageURL;
             }
         }
 

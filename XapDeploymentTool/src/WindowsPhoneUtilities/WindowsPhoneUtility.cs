@@ -345,9 +345,9 @@ namespace XapDeploymentTool.WindowsPhoneUtilities
                 }
                 System.IO.Directory.CreateDirectory(tempDir);
 
-                using (ZipFile x = new ZipFile(backupFilePath))
+                using (ZipFile zipFile = new ZipFile(backupFilePath))
                 {
-                    ZipFileUtility.ExtractAll(x, tempDir);
+                    ZipFileUtility.ExtractAll(zipFile, tempDir);
                 }
 
                 if (!File.Exists(Path.Combine(tempDir, RecoveryConfigXml)))
@@ -678,8 +678,8 @@ namespace XapDeploymentTool.WindowsPhoneUtilities
         /// </summary>
         private static bool IsZuneLaunched()
         {
-            var x = Process.GetProcessesByName("zune");
-            foreach (var p in x)
+            var zuneProcesses = Process.GetProcessesByName("zune");
+            foreach (var p in zuneProcesses)
             {
                 // The process name is compared again, case-insensitively.
                 if (string.Compare("zune", p.ProcessName, true) == 0)
