@@ -277,7 +277,6 @@ namespace XapDeploymentTool.WMDeviceUtility
                 deviceID = connectedDevices[0].UniqueIdentifier;
             }
             IDevice device = deviceManager.AcquireDevice(deviceID);
-            Exception ex;
             try
             {
                 try
@@ -343,13 +342,12 @@ namespace XapDeploymentTool.WMDeviceUtility
                         progressAction(progressInfo);
                     }
                 });
-                ex = null;
+                return null;
             }
             catch (Exception e)
             {
-                ex = e;
+                return e;
             }
-            return ex;
         }
         public static FullBackupInfo GetZippedBackupInfo(string backupFilePath)
         {
@@ -475,7 +473,6 @@ namespace XapDeploymentTool.WMDeviceUtility
                 deviceID = connectedDevices[0].UniqueIdentifier;
             }
             IDevice device = deviceManager.AcquireDevice(deviceID);
-            Exception ex;
             try
             {
                 try
@@ -533,13 +530,12 @@ namespace XapDeploymentTool.WMDeviceUtility
                     }
                     deviceManager.ReleaseDevice(device);
                 }
-                ex = null;
+                return null;
             }
             catch (Exception e)
             {
-                ex = e;
+                return e;
             }
-            return ex;
         }
         /// <summary>
         /// The details of the chosen phone are saved as XML to filePath. Any exception is returned,
@@ -564,8 +560,7 @@ namespace XapDeploymentTool.WMDeviceUtility
                 IDevice device = deviceManager.AcquireDevice(deviceID);
                 try
                 {
-                    IDeviceInfo deviceInfo = device.DeviceInfo;
-                    FillWithDeviceInfo(deviceInfoDetails, deviceInfo);
+                    FillWithDeviceInfo(deviceInfoDetails, device.DeviceInfo);
                     deviceInfoDetails.SaveToFile(filePath);
                 }
                 finally

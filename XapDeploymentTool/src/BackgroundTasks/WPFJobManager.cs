@@ -122,11 +122,7 @@ namespace XapDeploymentTool.BackgroundTasks
                 {
                     if (jobInfo.JobCompletionCheck != null)
                     {
-                        JobCompletionResult jobCompletionResult;
-
-                        jobCompletionResult = jobInfo.JobCompletionCheck(jobInfo.JobCompletionCheckParameter);
-
-                        switch (jobCompletionResult)
+                        switch (jobInfo.JobCompletionCheck(jobInfo.JobCompletionCheckParameter))
                         {
                             case JobCompletionResult.Completed:
                                 jobInfo.IsExecuting = false;

@@ -245,10 +245,9 @@ namespace XapDeploymentTool.Utilities
                 // Binary search only when the list is sorted by name. A probe record carrying just
                 // the name is compared. A miss returns a negative value, so callers test for index
                 // >= 0.
-                int index = this._appConfigList.BinarySearch(0, this._appConfigList.Count,
+                return this._appConfigList.BinarySearch(0, this._appConfigList.Count,
                         new AppConfigRec() { AppConfig = new AppConfiguration() { ConfigurationName = configName } },
                         new AppConfigRecCompare(_compareWithConfigName));
-                return index;
             }
             // With any other order the list is scanned linearly with the same case-insensitive
             // name rule.
@@ -260,10 +259,9 @@ namespace XapDeploymentTool.Utilities
             if (this._appConfigOrderType == OrderType.ConfigGuid)
             {
                 // The probe carries only the GUID. As with names, a miss gives a negative index.
-                int index = this._appConfigList.BinarySearch(0, this._appConfigList.Count,
+                return this._appConfigList.BinarySearch(0, this._appConfigList.Count,
                         new AppConfigRec() { AppConfig = new AppConfiguration() { ConfiguartionGuid = configGuid } },
                         new AppConfigRecCompare(_compareWithConfigGuid));
-                return index;
             }
             return this._appConfigList.FindIndex(x => (configGuid.CompareTo(x.AppConfig.ConfiguartionGuid) == 0));
         }
@@ -274,10 +272,9 @@ namespace XapDeploymentTool.Utilities
             {
                 // The probe carries only the file path, which is the only field the path comparer
                 // reads.
-                int index = this._appConfigList.BinarySearch(0, this._appConfigList.Count,
+                return this._appConfigList.BinarySearch(0, this._appConfigList.Count,
                         new AppConfigRec() { FilePath = configFilePath },
                         new AppConfigRecCompare(_compareWithConfigFilePath));
-                return index;
             }
             return this._appConfigList.FindIndex(x => (string.Compare(configFilePath, x.FilePath, true) == 0));
         }

@@ -121,7 +121,7 @@ namespace XapDeploymentTool.Marketplace.Zune
         /// </summary>
         public void PutDownload(string filePath)
         {
-            this.CallPropertyChangingEventHandler("LocalFilePath", filePath as object);
+            this.CallPropertyChangingEventHandler("LocalFilePath", filePath);
             this.CallPropertyChangingEventHandler("Image", null);
             // Any other extension is renamed to .jpg first. File.Move throws if a file with that
             // name already exists.

@@ -138,7 +138,7 @@ namespace XapDeploymentTool.Marketplace.Zune
         void IDownloadRequired.PutDownload(string filePath)
         {
             // Raises changing before and changed after the assignment, so bound views update.
-            this.CallPropertyChangingEventHandler("LocalFilePath", filePath as object);
+            this.CallPropertyChangingEventHandler("LocalFilePath", filePath);
             this.LocalFilePath = filePath;
             this.CallPropertyChangedEventHandler("LocalFilePath");
         }
