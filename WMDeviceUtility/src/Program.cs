@@ -133,7 +133,7 @@ namespace XapDeploymentTool.WMDeviceUtility {
                             // The exit code is set before the throw so the caller still sees the
                             // failure when the message box is suppressed or shown.
                             Environment.ExitCode = ExitCode_InfoQueryGeneralException;
-                            // Quite info query not throw
+                            // A quiet info query does not throw
                             if (!MsgBoxWarningLevel.HasFlag(WarningLevel.WithoutInfoQuery))
                                 throw infoQueryException;
                         }
