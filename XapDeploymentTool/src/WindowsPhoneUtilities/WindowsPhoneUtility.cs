@@ -165,14 +165,14 @@ namespace XapDeploymentTool.WindowsPhoneUtilities
                                     {
                                         try
                                         {
-                                            XmlNodeFeed iResults = zune.QueryByAppID("en-US", xapFileInfo.AppGuid);
+                                            XmlNodeFeed appFeed = zune.QueryByAppID("en-US", xapFileInfo.AppGuid);
 
-                                            if (iResults != null)
+                                            if (appFeed != null)
                                             {
                                                 // Only the first feed entry is downloaded, and the
                                                 // downloaded path replaces the caller's
                                                 // XapFileInfo.XapPath.
-                                                xapFileInfo.XapPath = downloader.PerformDownload(iResults.ItemEntries[0]);
+                                                xapFileInfo.XapPath = downloader.PerformDownload(appFeed.ItemEntries[0]);
                                             }
                                         }
                                         catch
@@ -452,10 +452,10 @@ namespace XapDeploymentTool.WindowsPhoneUtilities
                                     {
                                         using (var zuneQueryTool = new ZuneMarketplaceAppQuery())
                                         {
-                                            XmlNodeFeed iResults = zuneQueryTool.QueryByAppID("en-US", Guid.Parse(record.ProductID));
+                                            XmlNodeFeed appFeed = zuneQueryTool.QueryByAppID("en-US", Guid.Parse(record.ProductID));
 
                                             URLDownloader downloader = new URLDownloader();
-                                            string xapPath = downloader.PerformDownload(iResults.ItemEntries[0]);
+                                            string xapPath = downloader.PerformDownload(appFeed.ItemEntries[0]);
                                             var xapFileInfo = XapFileInfoUtility.GetXapFileInfo(xapPath);
                                             try
                                             {
